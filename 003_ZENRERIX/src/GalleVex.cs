@@ -1,0 +1,2114 @@
+using Bolt;
+using System;
+using UnityEngine;
+using System.IO;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using UnityEngine.Networking;
+using Ludiq;
+
+namespace ZENRERIX
+{
+    public class GalleVex
+    {
+        //Args
+        public List<object> arguments { get; protected set; }
+
+        private object theObjects = null;
+        bool isNodeName;
+        private StringBuilder nodeStringBuild;
+
+        //path
+        private string theNodeName;
+        private string thePath;
+        private bool isPersistentDataPath;
+        private bool isEncrypted;
+
+
+
+
+
+
+
+
+        //Cloud
+        private bool isCloudActive;
+        private string devid;
+        private string userid;
+
+
+
+        private List<string> theNames;
+
+        
+        private string _vers = "1.0.3";
+
+        private static string _ver = "1.0.3";
+
+        private void CreateLists()
+        {
+
+            arguments = new List<object>();
+            theNames = new List<string>();
+
+
+        }
+
+        
+
+        private void RenameCtrl(Flow flow)
+        {
+            string t_path = thePath;
+            string f_name = "fileRename";
+            FileInfo fi = new FileInfo(t_path);
+            string t__path = fi.DirectoryName + "\\" + f_name;
+
+
+            if (Path.GetExtension(t__path).ToLower() != ".json")
+            {
+                t__path += ".json";
+            }
+
+
+            if (File.Exists(t_path))
+            {
+                File.Move(t_path, t__path);
+            }
+
+        }
+
+        private void DelFile(Flow flow)
+        {
+            string t_path = thePath;
+           
+
+            if (File.Exists(t_path))
+            {
+                File.Delete(t_path);
+            }
+
+        }
+
+
+        /// <summary>
+        /// /Save
+        /// </summary>
+        public void SaveLandeDor(string nodeName, string names, object obj, string path, MonoBehaviour mb, bool isPersistent = false, bool isEncrypt = false)
+        {
+            CreateLists();
+
+            theNodeName = nodeName;
+            thePath = path;
+            isPersistentDataPath = isPersistent;
+            isEncrypted = isEncrypt;
+            isCloudActive = false;
+            devid = "";
+            userid = "";
+
+            theNames.Add(names);
+            arguments.Add(obj);
+
+
+
+
+
+            SaveJson(mb);
+
+        }
+
+        public void SaveLandeDorCloud(string names, object obj, string devID, string userID, MonoBehaviour mb)
+        {
+            if (devID == "" || userID == "")
+            {
+
+                return;
+            }
+
+            CreateLists();
+
+            thePath = "";
+            isPersistentDataPath = false;
+            isEncrypted = false;
+            isCloudActive = true;
+            devid = devID;
+            userid = userID;
+
+            theNames.Add(names);
+            arguments.Add(obj);
+
+
+            SaveJson(mb);
+        }
+
+
+       public object LoadLandeDor(string nodeName, string names, string path, bool isPersistent = false, bool isEncrypt = false)
+        {
+            CreateLists();
+
+            theNodeName = nodeName;
+            thePath = path;
+            isPersistentDataPath = isPersistent;
+            isEncrypted = isEncrypt;
+            isCloudActive = false;
+            devid = "";
+            userid = "";
+
+            theNames.Add(names);
+
+            return Loading();
+        }
+
+        public IEnumerator LoadLandeDorCloud(string names, string devID, string userID, MonoBehaviour mb, Action<object> action)
+        {
+
+            if (devID == "" || userID == "")
+            {
+                yield return null;
+            }
+
+            CreateLists();
+
+            thePath = "";
+            isPersistentDataPath = false;
+            isEncrypted = false;
+            isCloudActive = true;
+            devid = devID;
+            userid = userID;
+
+            theNames.Add(names);
+
+            object target = null;
+            yield return mb.StartCoroutine(LoadingCloud(mb, (object result) => target = result));
+
+            action(target);
+            yield return target;
+        }
+
+
+
+      private object Loading()
+        {
+            if (string.IsNullOrEmpty(Application.cloudProjectId) && isCloudActive)
+            {
+                Debug.Log("Missing Cloud Project Id. Click on the cloud button in the toolbar to create a Unity Project ID.");
+                return null;
+            }
+
+            string cloudDevID = Application.cloudProjectId;
+            string txt = string.Empty;
+
+            const string dllLocation = @"/Belrerel/CustomUnits/LandeDor.dll";
+            string dllPath = Application.dataPath + dllLocation;
+            bool doesFileExist = File.Exists(dllPath);
+
+            if (string.IsNullOrEmpty(theNodeName) && !isCloudActive)
+            {
+                theNodeName = "Default";
+            }
+            
+
+            if (!String.IsNullOrEmpty(thePath))
+            {
+                if (Path.GetExtension(thePath).ToLower() != ".json" && !isCloudActive)
+                {
+                    thePath += ".json";
+                }
+            }
+
+            if (!Path.IsPathRooted(thePath) && !isPersistentDataPath && !string.IsNullOrEmpty(thePath) && !isCloudActive)
+            {
+                thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + thePath;
+
+            }
+
+            if (string.IsNullOrEmpty(thePath) && !isPersistentDataPath && !isCloudActive)
+            {
+                thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + "LandeDor.json";
+            }
+
+            if (isPersistentDataPath && !isCloudActive)
+            {
+                if (Path.IsPathRooted(thePath))
+                {
+                    Debug.Log("Persistent is checked and custom path is discarded");
+                    thePath = Path.GetFileName(thePath);
+                    thePath = Application.persistentDataPath + @"/" + thePath;
+                }
+                //MAKE SURE
+                if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.persistentDataPath + @"/" + thePath;
+                }
+                //MAKE SURE
+                if (String.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
+                }
+
+            }
+
+            
+
+            
+
+
+
+            if (File.Exists(thePath) && !isCloudActive)
+            {
+                txt = File.ReadAllText(thePath);
+            }
+
+
+
+            bool theOutput = false;
+            int ii = 0;
+
+
+
+            foreach (string y in theNames)
+            {
+                object theObj = y;
+
+                
+
+                // File exists so process
+                if (txt.Length > 0)
+                {
+                   
+                    string[] splitString = txt.Split('#');
+
+                    for (int i = 1; i < splitString.Length; i += 2)
+                    {
+                        string serachString = theNodeName + "_" + theObj.ToString();
+
+                        if (splitString[i] == serachString)
+                        {
+                            if (int.Parse(splitString[i + 2]) == 0)
+                            {
+                                string lstr = splitString[i + 4];
+                                lstr = lstr.Replace("\"", "");
+                                return lstr;
+                            }
+                            
+                            if (int.Parse(splitString[i + 2]) == 1)
+                            {
+                                return int.Parse(splitString[i + 4]);
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 2)
+                            {
+                                Vector2 Lvector = new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
+                                return Lvector;
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 3)
+                            {
+                                Vector3 Lvector = new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
+                                return Lvector;
+                            }
+                            if (int.Parse(splitString[i + 2]) == 4)
+                            {
+                                return float.Parse(splitString[i + 4]);
+                            }
+                            if (int.Parse(splitString[i + 2]) == 5)
+                            {
+                                return double.Parse(splitString[i + 4]);
+                            }
+                            if (int.Parse(splitString[i + 2]) == 6)
+                            {
+                                return bool.Parse(splitString[i + 4]);
+                            }
+                            
+
+                            ArrayList alist = new ArrayList();
+                            if (int.Parse(splitString[i + 2]) == 8)
+                            {
+
+                                int numOfEntries = int.Parse(splitString[i + 4]);
+                                for (int x = 0; x < numOfEntries; x ++)
+                                {
+                                    string pType = splitString[i + 6 + (x * 4)];
+                                    string pString = splitString[i + 8 + (x * 4)];
+
+                                    if (int.Parse(pType) == 0)
+                                    {
+                                        string lstr = pString;
+                                        lstr = lstr.Replace("\"", "");
+                                        alist.Add(lstr);
+                                    }
+
+                                    if (int.Parse(pType) == 1)
+                                    {
+                                        alist.Add(int.Parse(pString));
+                                    }
+
+                                    if (int.Parse(pType) == 2)
+                                    {
+
+                                        string pString2 = splitString[i + 10 + (x * 4)];
+                                        Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
+                                        alist.Add(Lvector);
+                                    }
+                                    if (int.Parse(pType) == 3)
+                                    {
+                                        string pString2 = splitString[i + 10 + (x * 4)]; 
+                                        string pString3 = splitString[i + 12 + (x * 4)];
+                                        Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
+                                        alist.Add(Lvector);
+                                    }
+                                    if (int.Parse(pType) == 4)
+                                    {
+                                        alist.Add(float.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 5)
+                                    {
+                                        alist.Add(double.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 6)
+                                    {
+                                        alist.Add(bool.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 10)
+                                    {
+                                        
+                                        string lstr = pString;
+                                        lstr = lstr.Replace("\"", "");
+                                        
+
+                                        if (Resources.Load(lstr, typeof(GameObject)))
+                                        {
+                                            alist.Add(Resources.Load(lstr, typeof(GameObject)));
+                                        }
+                                        else
+                                        {
+                                            Debug.Log("Missing Prefab in Resources Folder");
+                                        }
+                                    }
+                                }
+                            }
+                            return alist;
+                        }
+
+
+
+                    }
+                }
+                ii++;
+            }
+            return theOutput;
+        }
+
+
+        //enumerator
+        private IEnumerator LoadingCloud(MonoBehaviour owner, Action<object> action)
+        {
+            if (string.IsNullOrEmpty(Application.cloudProjectId) && isCloudActive)
+            {
+                Debug.Log("Missing Cloud Project Id. Click on the cloud button in the toolbar to create a Unity Project ID.");
+                yield return null;
+            }
+
+            string cloudDevID = Application.cloudProjectId;
+            string txt = string.Empty;
+
+            if (isCloudActive)
+            {
+                object someObj = null;
+                yield return owner.StartCoroutine(Starter((object returnValue) => someObj = returnValue));
+                action(someObj);
+                yield return someObj;
+            }
+
+
+            const string dllLocation = @"/Belrerel/CustomUnits/LandeDor.dll";
+            string dllPath = Application.dataPath + dllLocation;
+            bool doesFileExist = File.Exists(dllPath);
+
+            if (string.IsNullOrEmpty(theNodeName) && !isCloudActive)
+            {
+                theNodeName = "Default";
+            }
+
+
+            if (!String.IsNullOrEmpty(thePath))
+            {
+                if (Path.GetExtension(thePath).ToLower() != ".json" && !isCloudActive)
+                {
+                    thePath += ".json";
+                }
+            }
+
+            if (!Path.IsPathRooted(thePath) && !isPersistentDataPath && !string.IsNullOrEmpty(thePath) && !isCloudActive)
+            {
+                thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + thePath;
+
+            }
+
+            if (string.IsNullOrEmpty(thePath) && !isPersistentDataPath && !isCloudActive)
+            {
+                thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + "LandeDor.json";
+            }
+
+            if (isPersistentDataPath && !isCloudActive)
+            {
+                if (Path.IsPathRooted(thePath))
+                {
+                    Debug.Log("Persistent is checked and custom path is discarded");
+                    thePath = Path.GetFileName(thePath);
+                    thePath = Application.persistentDataPath + @"/" + thePath;
+                }
+                //MAKE SURE
+                if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.persistentDataPath + @"/" + thePath;
+                }
+                //MAKE SURE
+                if (String.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
+                }
+
+            }
+
+            
+
+            if (File.Exists(thePath) && !isCloudActive)
+            {
+                txt = File.ReadAllText(thePath);
+            }
+
+
+
+
+
+            bool theOutput = false;
+            int ii = 0;
+
+
+            foreach (string y in theNames)
+            {
+                object theObj = y;
+
+
+                // File exists so process
+                if (txt.Length > 0)
+                {
+
+                    string[] splitString = txt.Split('#');
+
+                    for (int i = 1; i < splitString.Length; i += 2)
+                    {
+                        string serachString = theNodeName + "_" + theObj.ToString();
+
+                        if (splitString[i] == serachString)
+                        {
+                            if (int.Parse(splitString[i + 2]) == 0)
+                            {
+                                string lstr = splitString[i + 4];
+                                lstr = lstr.Replace("\"", "");
+                                yield return lstr;
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 1)
+                            {
+                                yield return int.Parse(splitString[i + 4]);
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 2)
+                            {
+                                Vector2 Lvector = new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
+                                yield return Lvector;
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 3)
+                            {
+                                Vector3 Lvector = new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
+                                yield return Lvector;
+                            }
+                            if (int.Parse(splitString[i + 2]) == 4)
+                            {
+                                yield return float.Parse(splitString[i + 4]);
+                            }
+                            if (int.Parse(splitString[i + 2]) == 5)
+                            {
+                                yield return double.Parse(splitString[i + 4]);
+                            }
+                            if (int.Parse(splitString[i + 2]) == 6)
+                            {
+                                yield return bool.Parse(splitString[i + 4]);
+                            }
+
+                            ArrayList alist = new ArrayList();
+                            if (int.Parse(splitString[i + 2]) == 8)
+                            {
+
+                                int numOfEntries = int.Parse(splitString[i + 4]);
+
+                                for (int x = 0; x < numOfEntries; x++)
+                                {
+                                    string pType = splitString[i + 6 + (x * 4)];
+                                    string pString = splitString[i + 8 + (x * 4)];
+
+                                    if (int.Parse(pType) == 0)
+                                    {
+                                        string lstr = pString;
+                                        lstr = lstr.Replace("\"", "");
+                                        alist.Add(lstr);
+                                    }
+
+                                    if (int.Parse(pType) == 1)
+                                    {
+                                        alist.Add(int.Parse(pString));
+                                    }
+
+                                    if (int.Parse(pType) == 2)
+                                    {
+
+                                        string pString2 = splitString[i + 10 + (x * 4)];
+                                        Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
+                                        alist.Add(Lvector);
+                                    }
+                                    if (int.Parse(pType) == 3)
+                                    {
+                                        string pString2 = splitString[i + 10 + (x * 4)];
+                                        string pString3 = splitString[i + 12 + (x * 4)];
+                                        Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
+                                        alist.Add(Lvector);
+                                    }
+                                    if (int.Parse(pType) == 4)
+                                    {
+                                        alist.Add(float.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 5)
+                                    {
+                                        alist.Add(double.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 6)
+                                    {
+                                        alist.Add(bool.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 10)
+                                    {
+
+                                        string lstr = pString;
+                                        lstr = lstr.Replace("\"", "");
+
+
+                                        if (Resources.Load(lstr, typeof(GameObject)))
+                                        {
+                                            alist.Add(Resources.Load(lstr, typeof(GameObject)));
+                                        }
+                                        else
+                                        {
+                                            Debug.Log("Missing Prefab in Resources Folder");
+                                        }
+                                    }
+                                }
+                            }
+                           
+                            yield return alist;
+                        }
+
+
+
+                    }
+                }
+                ii++;
+            }
+
+            yield return theOutput;
+        }
+
+
+        //Cloud
+        IEnumerator Starter(System.Action<object> action)
+        {
+            
+            string gameID = Application.cloudProjectId;
+            byte[] pID = Encoding.UTF8.GetBytes(devid);
+            string url = "https://cloud.example/Unity/Cloud/users.php";
+
+            List<IMultipartFormSection> formData = new List<IMultipartFormSection>
+            {
+                new MultipartFormDataSection("devid", devid),
+                new MultipartFormDataSection("gameid", gameID),
+                new MultipartFormDataSection("userid", userid)
+            };
+
+            UnityWebRequest www = UnityWebRequest.Post(url, formData);
+            www.chunkedTransfer = false;
+            yield return www.SendWebRequest();
+
+            if (www.isNetworkError || www.isHttpError)
+            {
+               
+            }
+            else
+            {
+                if (www.downloadHandler.text != "false")
+                {
+                    yield return Processjson(www.downloadHandler.text);
+                    action(Processjson(www.downloadHandler.text));
+
+                }
+                else
+                {
+                    Debug.Log("Not in Database");
+                }
+            }
+
+
+        }
+
+        private object Processjson(string txt)
+        {
+            string cloudDevID = Application.cloudProjectId;
+            string jsonString = string.Empty;
+
+            if (isCloudActive)
+            {
+                theNodeName = userid + "." + cloudDevID;
+                jsonString = txt;
+            }
+
+
+            const string dllLocation = @"/Belrerel/CustomUnits/LandeDor.dll";
+            string dllPath = Application.dataPath + dllLocation;
+            bool doesFileExist = File.Exists(dllPath);
+
+            if (string.IsNullOrEmpty(theNodeName) && !isCloudActive)
+            {
+                theNodeName = "Default";
+            }
+
+
+            if (!String.IsNullOrEmpty(thePath))
+            {
+                if (Path.GetExtension(thePath).ToLower() != ".json" && !isCloudActive)
+                {
+                    thePath += ".json";
+                }
+            }
+
+            if (!Path.IsPathRooted(thePath) && !isPersistentDataPath && !string.IsNullOrEmpty(thePath) && !isCloudActive)
+            {
+                thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + thePath;
+
+            }
+
+            if (string.IsNullOrEmpty(thePath) && !isPersistentDataPath && !isCloudActive)
+            {
+                thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + "LandeDor.json";
+            }
+
+            if (isPersistentDataPath && !isCloudActive)
+            {
+                if (Path.IsPathRooted(thePath))
+                {
+                    Debug.Log("Persistent is checked and custom path is discarded");
+                    thePath = Path.GetFileName(thePath);
+                    thePath = Application.persistentDataPath + @"/" + thePath;
+                }
+                //MAKE SURE
+                if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.persistentDataPath + @"/" + thePath;
+                }
+                //MAKE SURE
+                if (String.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
+                }
+
+            }
+
+            if (File.Exists(thePath) && !isCloudActive)
+            {
+                jsonString = File.ReadAllText(thePath);
+            }
+
+
+            int ii = 0;
+
+            foreach (object y in theNames)
+            {
+                object theObj = y;
+
+
+                // File exists so process
+                if (jsonString.Length > 0)
+                {
+
+
+
+                    string[] splitString = jsonString.Split('#');
+
+                    for (int i = 1; i < splitString.Length; i += 2)
+                    {
+                        string serachString = theNodeName + "_" + theObj.ToString();
+
+                        if (splitString[i] == serachString)
+                        {
+                            if (int.Parse(splitString[i + 2]) == 0)
+                            {
+                                string lstr = splitString[i + 4];
+                                lstr = lstr.Replace("\"", "");
+                                return lstr;
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 1)
+                            {
+                                return int.Parse(splitString[i + 4]);
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 2)
+                            {
+                                Vector2 Lvector = new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
+                                return Lvector;
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 3)
+                            {
+                                Vector3 Lvector = new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
+                                return Lvector;
+                            }
+                            if (int.Parse(splitString[i + 2]) == 4)
+                            {
+                                return float.Parse(splitString[i + 4]);
+                            }
+                            if (int.Parse(splitString[i + 2]) == 5)
+                            {
+                                return double.Parse(splitString[i + 4]);
+                            }
+                            if (int.Parse(splitString[i + 2]) == 6)
+                            {
+                                return bool.Parse(splitString[i + 4]);
+                            }
+
+                            ArrayList alist = new ArrayList();
+                            if (int.Parse(splitString[i + 2]) == 8)
+                            {
+
+                                int numOfEntries = int.Parse(splitString[i + 4]);
+                                for (int x = 0; x < numOfEntries; x++)
+                                {
+                                    string pType = splitString[i + 6 + (x * 4)];
+                                    string pString = splitString[i + 8 + (x * 4)];
+
+                                    if (int.Parse(pType) == 0)
+                                    {
+                                        string lstr = pString;
+                                        lstr = lstr.Replace("\"", "");
+                                        alist.Add(lstr);
+                                    }
+
+                                    if (int.Parse(pType) == 1)
+                                    {
+                                        alist.Add(int.Parse(pString));
+                                    }
+
+                                    if (int.Parse(pType) == 2)
+                                    {
+
+                                        string pString2 = splitString[i + 10 + (x * 4)];
+                                        Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
+                                       
+                                        alist.Add(Lvector);
+                                    }
+                                    if (int.Parse(pType) == 3)
+                                    {
+                                        string pString2 = splitString[i + 10 + (x * 4)];
+                                        string pString3 = splitString[i + 12 + (x * 4)];
+                                        Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
+                                        alist.Add(Lvector);
+                                    }
+                                    if (int.Parse(pType) == 4)
+                                    {
+                                        alist.Add(float.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 5)
+                                    {
+                                        alist.Add(double.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 6)
+                                    {
+                                        alist.Add(bool.Parse(pString));
+                                    }
+                                    if (int.Parse(pType) == 10)
+                                    {
+
+                                        string lstr = pString;
+                                        lstr = lstr.Replace("\"", "");
+
+
+                                        if (Resources.Load(lstr, typeof(GameObject)))
+                                        {
+                                            alist.Add(Resources.Load(lstr, typeof(GameObject)));
+                                        }
+                                        else
+                                        {
+                                            Debug.Log("Missing Prefab in Resources Folder");
+                                        }
+                                    }
+                                }
+                            }
+                            return alist;
+                        }
+
+
+
+                    }
+                }
+                ii++;
+            }
+
+            return null;
+        }
+
+        private object GetLoadType(int type, string[] str, int i, int x)
+        {
+            if (type == 0)
+            {
+                return str[i + 8];
+            }
+            if (type == 1)
+            {
+                return int.Parse(str[i + 8 + (x * 2)]);
+            }
+            if (type == 2)
+            {
+                Vector2 Lvector = new Vector2(float.Parse(str[i + 8 + (x * 2)]), float.Parse(str[i + 10 + (x * 2)]));
+
+                return Lvector;
+            }
+            if (type == 3)
+            {
+                Vector3 Lvector = new Vector3(float.Parse(str[i + 8 + (x * 2)]), float.Parse(str[i + 10 + (x * 2)]), float.Parse(str[i + 12 + (x * 2)]));
+                return Lvector;
+            }
+            if (type == 4)
+            {
+                return float.Parse(str[i + 8 + (x * 2)]);
+            }
+            if (type == 5)
+            {
+                return double.Parse(str[i + 8 + (x * 2)]);
+            }
+            if (type == 6)
+            {
+                return bool.Parse(str[i + 8 + (x * 2)]);
+            }
+
+            return null;
+        }
+
+        IEnumerator GetJsonFile(MonoBehaviour owner)
+        {
+            string gameID = Application.cloudProjectId;
+
+
+
+
+            string url = "https://cloud.example/Unity/Cloud/users.php";
+
+            List<IMultipartFormSection> formData = new List<IMultipartFormSection>
+            {
+                new MultipartFormDataSection("devid", devid),
+                new MultipartFormDataSection("gameid", gameID),
+                new MultipartFormDataSection("userid", userid)
+            };
+
+            UnityWebRequest www = UnityWebRequest.Post(url, formData);
+            www.chunkedTransfer = false;
+            yield return www.SendWebRequest();
+
+            if (www.isNetworkError || www.isHttpError)
+            {
+                Debug.Log(www.error);
+
+            }
+            else
+            {
+                if (www.downloadHandler.text != "false")
+                {
+                    Processjson2(www.downloadHandler.text, owner);
+
+                }
+                else
+                {
+                    Debug.Log("Not in Database");
+                }
+            }
+
+
+        }
+
+        private void Processjson2(string txt, MonoBehaviour owner)
+        {
+            nodeStringBuild = new StringBuilder();
+            string cloudDevID = Application.cloudProjectId;
+
+            if (!string.IsNullOrEmpty(theNodeName) && !isCloudActive)
+            {
+                isNodeName = true;
+            }
+
+            // Check for Extension
+            if (!String.IsNullOrEmpty(thePath))
+            {
+                if (Path.GetExtension(thePath).ToLower() != ".json" && !isCloudActive)
+                {
+                    thePath += ".json";
+                }
+            }
+            if (!Path.IsPathRooted(thePath) && !isPersistentDataPath && !string.IsNullOrEmpty(thePath) && !isCloudActive)
+            {
+                thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + thePath;
+
+            }
+
+            if (string.IsNullOrEmpty(thePath) && !isPersistentDataPath && !isCloudActive)
+            {
+                thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + @"LandeDor.json";
+            }
+
+            if (isPersistentDataPath && !isCloudActive)
+            {
+                if (Path.IsPathRooted(thePath))
+                {
+                    Debug.Log("Persistent is checked and custom path is discarded");
+                    thePath = Path.GetFileName(thePath);
+                    thePath = Application.persistentDataPath + @"/" + thePath;
+                }
+                //MAKE SURE
+                if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.persistentDataPath + @"/" + thePath;
+                }
+                //MAKE SURE
+                if (String.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
+                }
+
+            }
+
+            string fileText = string.Empty;
+            if (isCloudActive)
+            {
+                fileText = txt;
+                theNodeName = userid + "." + cloudDevID;
+            }
+
+            if (File.Exists(thePath) && !isCloudActive)
+            {
+                fileText = File.ReadAllText(thePath);
+
+            }
+
+            if (!isNodeName && !isCloudActive)
+            {
+                theNodeName = "Default";
+            }
+
+            if (!Regex.IsMatch(fileText, ("<" + theNodeName + @">"), RegexOptions.Multiline))
+            {
+
+                nodeStringBuild.Append("<" + theNodeName + ">");
+            }
+
+            string anOutString = string.Empty;
+
+
+
+
+
+            int i = 0;
+
+            foreach (object lst in arguments)
+            {
+                if (lst is string)
+                {
+                    if (((string)lst).Contains("#"))
+                    {
+
+                        Debug.Log("Cannot Save \"#\"");
+                        return;
+                    }
+                }
+            }
+
+            foreach (object lst in arguments)
+            {
+                string names = theNames[i];
+                string Sname = theNodeName + "_" + names;
+
+                if (lst is UnityEngine.Vector2)
+                {
+                    anOutString = BuildJson(lst, thePath, 2, Sname, theNodeName);
+                }
+                if (lst is UnityEngine.Vector3)
+                {
+                    anOutString = BuildJson(lst, thePath, 3, Sname, theNodeName);
+                }
+                if (lst is string)
+                {
+                    anOutString = BuildJson(lst, thePath, 0, Sname, theNodeName);
+                }
+                if (lst is System.Array || lst is IList || lst is AotList || lst is ArrayList)
+                {
+                    ICollection ay = (ICollection)lst;
+                    int count = ay.Count;
+                    anOutString = SerlizeListObject((System.Collections.IEnumerable)lst, count, thePath, 8, Sname, theNodeName);
+                }
+                if (lst is UnityEngine.GameObject)
+                {
+                    anOutString = BuildJson(lst, thePath, 10, Sname, theNodeName);
+                }
+                if (lst is bool)
+                {
+                    anOutString = BuildJson(lst, thePath, 6, Sname, theNodeName);
+                }
+                if (lst is float)
+                {
+                    anOutString = BuildJson(lst, thePath, 4, Sname, theNodeName);
+                }
+                if (lst is double)
+                {
+                    anOutString = BuildJson(lst, thePath, 5, Sname, theNodeName);
+                }
+                if (lst is int)
+                {
+                    anOutString = BuildJson(lst, thePath, 1, Sname, theNodeName);
+                }
+
+
+                if (Regex.IsMatch(fileText, ("<" + Sname + @">"), RegexOptions.Multiline))
+                {
+
+                    string pattern = "<" + Sname + ">(.*?)</" + Sname + ">";
+                    string replacement = anOutString;
+
+
+
+                    string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
+                    string replacement2 = string.Empty;
+                    string test = fileText;
+
+
+
+                    if (isEncrypted)
+                    {
+                        if (Regex.IsMatch(fileText, ("<hashOfContents>"), RegexOptions.Multiline))
+                        {
+
+
+                            fileText = System.Text.RegularExpressions.Regex.Replace(fileText, pattern2, replacement2, RegexOptions.Singleline);
+                        }
+
+                        fileText = Regex.Replace(fileText, pattern, replacement, RegexOptions.Singleline);
+                        fileText += SaveEncryption(fileText);
+                    }
+                    else
+                    {
+                        fileText = Regex.Replace(fileText, pattern, replacement, RegexOptions.Singleline);
+                    }
+
+
+                    if (!test.Contains(anOutString))
+                    {
+
+                        owner.StartCoroutine(PostDataWrite(fileText));
+                    }
+                }
+
+                else if (Regex.IsMatch(fileText, ("<" + theNodeName + @">"), RegexOptions.Multiline))
+                {
+                    Regex reg = new Regex(@"<" + theNodeName + ">(.*?)</" + theNodeName + ">");
+                    string matchValue = reg.Match(fileText).Groups[1].ToString();
+
+                    string pattern = "<" + theNodeName + ">(.*?)</" + theNodeName + ">";
+                    string replacement = "<" + theNodeName + ">" + matchValue + anOutString + "</" + theNodeName + ">";
+
+                    string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
+                   
+                    if (isEncrypted)
+                    {
+                        if (Regex.IsMatch(fileText, ("<hashOfContents>"), RegexOptions.Multiline))
+                        {
+
+
+                            fileText = Regex.Replace(fileText, pattern2, string.Empty, RegexOptions.Singleline);
+                        }
+
+                        fileText = Regex.Replace(fileText, pattern, replacement, RegexOptions.Singleline);
+                        fileText += SaveEncryption(fileText);
+                    }
+                    else
+                    {
+                        fileText = Regex.Replace(fileText, pattern, replacement, RegexOptions.Singleline);
+                    }
+
+
+                    owner.StartCoroutine(PostDataWrite(fileText));
+                }
+
+
+
+                i++;
+            }
+
+
+
+
+
+            Debug.Log("Saved to Cloud");
+
+
+
+
+
+            if (!Regex.IsMatch(fileText, ("<" + theNodeName + @">"), RegexOptions.Multiline))
+            {
+                nodeStringBuild.Append("</" + theNodeName + ">");
+
+
+                string nodeOut = string.Empty;
+
+
+                string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
+             
+                if (isEncrypted)
+                {
+                    if (!string.IsNullOrWhiteSpace(fileText))
+                    {
+
+
+                        if (Regex.IsMatch(fileText, ("<hashOfContents>"), RegexOptions.Multiline))
+                        {
+                            fileText = Regex.Replace(fileText, pattern2, string.Empty, RegexOptions.Singleline);
+                            nodeOut = fileText.Trim() + Environment.NewLine + nodeStringBuild.ToString();
+                            owner.StartCoroutine(PostDataWrite(nodeOut + SaveEncryption(nodeOut)));
+                            
+                        }
+                    }
+                    else
+                    {
+                        owner.StartCoroutine(PostDataWrite(nodeStringBuild.ToString() + SaveEncryption(nodeStringBuild.ToString())));
+                    }
+                }
+                else
+                {
+                    if (!string.IsNullOrWhiteSpace(fileText))
+                    {
+                        owner.StartCoroutine(PostDataAppend(Environment.NewLine + nodeStringBuild.ToString()));
+                    }
+                    else
+                    {
+                        owner.StartCoroutine(PostDataWrite(nodeStringBuild.ToString()));
+                    }
+                }
+            }
+
+        }
+
+
+        //Cloud
+        IEnumerator PostDataWrite(string action)
+        {
+            string gameID = Application.cloudProjectId;
+            byte[] pID = Encoding.UTF8.GetBytes(action);
+            string url = "https://cloud.example/Unity/Cloud/usersWrite.php";
+
+            List<IMultipartFormSection> formData = new List<IMultipartFormSection>
+        {
+            new MultipartFormFileSection("action", pID, "test.txt", "text/plain"),
+            new MultipartFormDataSection("devid", devid),
+            new MultipartFormDataSection("gameid", gameID),
+            new MultipartFormDataSection("userid", userid)
+        };
+
+            UnityWebRequest www = UnityWebRequest.Post(url, formData);
+            www.chunkedTransfer = false;
+            yield return www.SendWebRequest();
+
+            if (www.isNetworkError || www.isHttpError)
+            {
+                Debug.Log(www.error);
+            }
+            else
+            {
+
+                if (www.downloadHandler.text == "false")
+                {
+                    Debug.Log("Not in Database " );
+                }
+            }
+
+
+        }
+
+
+        IEnumerator ShowDownloadProgress(UnityWebRequest www, int du)
+        {
+            if (du == 0)
+            {
+                while (!www.isDone)
+                {
+                    Debug.Log(string.Format("Uploaded {0:P1}", www.uploadProgress));
+                    yield return new WaitForSeconds(0.1f);
+                }
+            }
+            else if (du == 1)
+            {
+                while (!www.isDone)
+                {
+                    Debug.Log(string.Format("Downloaded {0:P1}", www.downloadProgress));
+                    yield return new WaitForSeconds(0.1f);
+                }
+            }
+
+
+        }
+
+        IEnumerator PostDataAppend(string action)
+        {
+            string gameID = Application.cloudProjectId;
+            byte[] pID = Encoding.UTF8.GetBytes(action);
+            string url = "https://cloud.example/Unity/Cloud/usersAppend.php";
+
+            List<IMultipartFormSection> formData = new List<IMultipartFormSection>
+        {
+            new MultipartFormFileSection("action", pID, "test.txt", "text/plain"),
+            new MultipartFormDataSection("devid", devid),
+            new MultipartFormDataSection("gameid", gameID),
+            new MultipartFormDataSection("userid", userid)
+        };
+
+            UnityWebRequest www = UnityWebRequest.Post(url, formData);
+            www.chunkedTransfer = false;
+            yield return www.SendWebRequest();
+
+            if (www.isNetworkError || www.isHttpError)
+            {
+                Debug.Log(www.error);
+            }
+            else
+            {
+
+                if (www.downloadHandler.text == "false")
+                {
+                    Debug.Log("Not in Database");
+                }
+                else
+                {
+                    Debug.Log("Updated in Cloud");
+                }
+            }
+
+
+        }
+
+        private void SaveJson(MonoBehaviour owner)
+        {
+
+
+
+            const string dllLocation = @"/Belrerel/CustomUnits/LandeDor.dll";
+            string dllPath = Application.dataPath + dllLocation;
+            bool doesFileExist = File.Exists(dllPath);
+
+
+            nodeStringBuild = new StringBuilder();
+
+
+            if (string.IsNullOrEmpty(Application.cloudProjectId) && isCloudActive)
+            {
+                Debug.Log("Missing Cloud Project Id. Click on the cloud button in the toolbar to create a Unity Project ID.");
+                return;
+            }
+
+            string cloudDevID = Application.cloudProjectId;
+            string txt = string.Empty;
+
+            if (isCloudActive)
+            {
+                owner.StartCoroutine(GetJsonFile(owner));
+
+            }
+           
+            else
+
+            {
+                if (!string.IsNullOrEmpty(theNodeName) && !isCloudActive)
+                {
+                    isNodeName = true;
+                }
+
+                // Check for Extension
+                if (!String.IsNullOrEmpty(thePath))
+                {
+                    if (Path.GetExtension(thePath).ToLower() != ".json" && !isCloudActive)
+                    {
+                        thePath += ".json";
+                    }
+                }
+                if (!Path.IsPathRooted(thePath) && !isPersistentDataPath && !string.IsNullOrEmpty(thePath) && !isCloudActive)
+                {
+                    thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + thePath;
+
+                }
+
+                if (string.IsNullOrEmpty(thePath) && !isPersistentDataPath && !isCloudActive)
+                {
+                    thePath = Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + @"LandeDor.json";
+                }
+
+                if (isPersistentDataPath && !isCloudActive)
+                {
+                    if (Path.IsPathRooted(thePath))
+                    {
+                        Debug.Log("Persistent is checked and custom path is discarded");
+                        thePath = Path.GetFileName(thePath);
+                        thePath = Application.persistentDataPath + @"/" + thePath;
+                    }
+                    //MAKE SURE
+                    if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
+                    {
+                        thePath = Application.persistentDataPath + @"/" + thePath;
+                    }
+                    //MAKE SURE
+                    if (String.IsNullOrEmpty(thePath) && !isCloudActive)
+                    {
+                        thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
+                    }
+
+                }
+
+                if (File.Exists(thePath) && !isCloudActive)
+                {
+                    txt = File.ReadAllText(thePath);
+                }
+
+                if (!isNodeName && !isCloudActive)
+                {
+                    theNodeName = "Default";
+                }
+
+                if (!Regex.IsMatch(txt, ("<" + theNodeName + @">"), RegexOptions.Multiline))
+                {
+                    nodeStringBuild.Append("<" + theNodeName + ">");
+                }
+
+
+
+
+                string anOutString = string.Empty;
+
+
+
+
+
+                int i = 0;
+
+                foreach (object lst in arguments)
+                {
+                    if (lst is string)
+                    {
+                        if (((string)lst).Contains("#"))
+                        {
+
+                            Debug.Log("Cannot Save \"#\"");
+                            return;
+                        }
+                    }
+                }
+
+                foreach (object lst in arguments)
+                {
+                    string names = theNames[i];
+                    string Sname = theNodeName + "_" + names;
+
+                    if (lst is UnityEngine.Vector2)
+                    {
+                        anOutString = BuildJson(lst, thePath, 2, Sname, theNodeName);
+                    }
+                    if (lst is UnityEngine.Vector3)
+                    {
+                        anOutString = BuildJson(lst, thePath, 3, Sname, theNodeName);
+                    }
+                    if (lst is string)
+                    {
+                        anOutString = BuildJson(lst, thePath, 0, Sname, theNodeName);
+                    }
+                    if (lst is System.Array || lst is IList || lst is AotList || lst is ArrayList)
+                    {
+                        ICollection ay = (ICollection)lst;
+                        int count = ay.Count;
+                        anOutString = SerlizeListObject((System.Collections.IEnumerable)lst, count, thePath, 8, Sname, theNodeName);
+                    }
+                    if (lst is UnityEngine.GameObject)
+                    {
+                        anOutString = BuildJson(lst, thePath, 10, Sname, theNodeName);
+                    }
+                    if (lst is bool)
+                    {
+                        anOutString = BuildJson(lst, thePath, 6, Sname, theNodeName);
+                    }
+                    if (lst is float)
+                    {
+                        anOutString = BuildJson(lst, thePath, 4, Sname, theNodeName);
+                    }
+                    if (lst is double)
+                    {
+                        anOutString = BuildJson(lst, thePath, 5, Sname, theNodeName);
+                    }
+                    if (lst is int)
+                    {
+                        anOutString = BuildJson(lst, thePath, 1, Sname, theNodeName);
+                    }
+
+
+                    if (Regex.IsMatch(txt, ("<" + Sname + @">"), RegexOptions.Multiline))
+                    {
+
+                        string pattern = "<" + Sname + ">(.*?)</" + Sname + ">";
+                        string replacement = anOutString;
+
+
+
+                        string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
+
+
+                        using (StreamReader sr = new StreamReader(thePath, Encoding.UTF8))
+                        {
+                            txt = sr.ReadToEnd();
+                        }
+
+
+                        if (isEncrypted)
+                        {
+                            Debug.Log("encrypted");
+                            if (Regex.IsMatch(txt, ("<hashOfContents>"), RegexOptions.Multiline))
+                            {
+
+
+                                txt = Regex.Replace(txt, pattern2, string.Empty, RegexOptions.Singleline);
+                            }
+
+                            txt = Regex.Replace(txt, pattern, replacement, RegexOptions.Singleline);
+
+                                Debug.Log("encrypted  2 " + txt);
+                                txt += SaveEncryption(txt);
+                        }
+                        else
+                        {
+                            txt = Regex.Replace(txt, pattern, replacement, RegexOptions.Singleline);
+                        }
+                        
+
+                        File.WriteAllText(thePath, txt);
+                    }
+
+                    else if (Regex.IsMatch(txt, ("<" + theNodeName + @">"), RegexOptions.Multiline))
+                    {
+                        Regex reg = new Regex(@"<" + theNodeName + ">(.*?)</" + theNodeName + ">");
+                        string matchValue = reg.Match(txt).Groups[1].ToString();
+
+                        string pattern = "<" + theNodeName + ">(.*?)</" + theNodeName + ">";
+                        string replacement = "<" + theNodeName + ">" + matchValue + anOutString + "</" + theNodeName + ">";
+
+                        string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
+
+                        using (StreamReader sr = new StreamReader(thePath, Encoding.UTF8))
+                        {
+                            txt = sr.ReadToEnd();
+                        }
+
+                        if (isEncrypted)
+                        {
+                            if (Regex.IsMatch(txt, ("<hashOfContents>"), RegexOptions.Multiline))
+                            {
+
+
+                                txt = Regex.Replace(txt, pattern2, string.Empty, RegexOptions.Singleline);
+                            }
+
+                            txt = Regex.Replace(txt, pattern, replacement, RegexOptions.Singleline);
+                            txt += SaveEncryption(txt);
+                        }
+                        else
+                        {
+                            txt = Regex.Replace(txt, pattern, replacement, RegexOptions.Singleline);
+                        }
+
+                        
+                        File.WriteAllText(thePath, txt);
+                    }
+
+
+                    
+                    i++;
+                }
+
+                if (!Regex.IsMatch(txt, ("<" + theNodeName + @">"), RegexOptions.Multiline))
+                {
+                    nodeStringBuild.Append("</" + theNodeName + ">");
+
+
+                    string nodeOut = string.Empty;
+
+
+                    string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
+                    if (isEncrypted)
+                    {
+                        if (txt.Length > 0)
+                        {
+
+                            if (Regex.IsMatch(txt, ("<hashOfContents>"), RegexOptions.Multiline))
+                            {
+                                txt = Regex.Replace(txt, pattern2, string.Empty, RegexOptions.Singleline);
+                                nodeOut = txt.Trim() + Environment.NewLine + nodeStringBuild.ToString();
+                                File.WriteAllText(thePath, nodeOut + SaveEncryption(nodeOut));
+                            }
+                        }
+                        else
+                        {
+                            File.WriteAllText(thePath, nodeStringBuild.ToString() + SaveEncryption(nodeStringBuild.ToString()));
+                        }
+                    }
+                    else
+                    {
+                        if (txt.Length > 0)
+                        {
+                            File.AppendAllText(thePath, Environment.NewLine + nodeStringBuild.ToString());
+                        }
+                        else
+                        {
+                            File.WriteAllText(thePath, nodeStringBuild.ToString());
+                        }
+                    }
+                }
+            }
+
+        }
+
+        
+
+        bool LoadEncryption(string jsonString)
+        {
+            string remCon = string.Empty;
+
+            File.WriteAllText(Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + @"BelrerelHackTestBefore.json", jsonString);
+
+            if (Regex.IsMatch(jsonString, ("<hashOfContents>"), RegexOptions.Multiline))
+            {
+                string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
+                string replacement2 = string.Empty;
+                remCon = Regex.Replace(jsonString, pattern2, replacement2, RegexOptions.Singleline);
+                
+                
+            }
+            else
+            {
+                return true;
+            }
+
+            Regex reg = new Regex("<hashOfContents>(.*?)</hashOfContents>");
+            string matchValue = reg.Match(jsonString).Groups[1].ToString();
+
+            string text = remCon;
+
+            File.WriteAllText(Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + @"BelrerelHackTest.json", text);
+
+            SHA256Managed crypt = new SHA256Managed();
+            string hash = String.Empty;
+
+
+            foreach (byte theByte in crypt.ComputeHash(Encoding.UTF8.GetBytes(text), 0,
+                Encoding.UTF8.GetByteCount(text)))
+            {
+
+                hash += theByte.ToString("x2");
+
+            }
+
+
+            bool results;
+
+            if (matchValue == hash)
+            {
+
+                results = false;
+
+
+            }
+            else
+            {
+
+                results = true;
+
+               
+            }
+            return results;
+        }
+
+
+        string SaveEncryption(string jsonString)
+        {
+            SHA256Managed crypt = new SHA256Managed();
+            string hash = String.Empty;
+
+
+            foreach (byte theByte in crypt.ComputeHash(Encoding.UTF8.GetBytes(jsonString.Trim()), 0,
+                Encoding.UTF8.GetByteCount(jsonString.Trim())))
+            {
+
+                hash += theByte.ToString("x2");
+
+            }
+
+
+
+            hash = "<hashOfContents>" + hash + "</hashOfContents>";
+
+            return hash;
+        }
+
+        private string SerlizeListObject(System.Collections.IEnumerable obj, int count, string path, int type, string name, string nodeNames)
+        {
+            string inFile = string.Empty;
+
+
+            if (File.Exists(path))
+            {
+                inFile = File.ReadAllText(path);
+            }
+
+            string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
+            string currentStringDataType = string.Format("\"type\":#{0}#,", type);
+            string currentStringSize = string.Format("\"count\":#{0}#", count);
+
+            StringBuilder testSB = new StringBuilder();
+            testSB.Append("[");
+            testSB.Append(currentString + currentStringDataType + currentStringSize);
+
+            foreach (object comobj in obj)
+            {
+                if (comobj is System.String)
+                {
+                    testSB.Append(string.Format("{0},/",
+                        TypeBuildZero(comobj, 0)));
+                }
+                if (comobj is System.Int32)
+                {
+                    testSB.Append(string.Format("{0},/",
+                        TypeBuildOne(comobj, 1)));
+                }
+                if (comobj is System.Single)
+                {
+                    testSB.Append(string.Format("{0},/",
+                       TypeBuildOne(comobj, 4)));
+                }
+                if (comobj is System.Double)
+                {
+                    testSB.Append(string.Format("{0},/",
+                       TypeBuildOne(comobj, 5)));
+                }
+                if (comobj is System.Boolean)
+                {
+                    testSB.Append(string.Format("{0},/",
+                       TypeBuildOne(comobj, 6)));
+                }
+                if (comobj is UnityEngine.Vector2)
+                {
+                    testSB.Append(string.Format("{0},/",
+                        TypeBuildTwo(comobj, 2)));
+                }
+                if (comobj is UnityEngine.Vector3)
+                {
+                    testSB.Append(string.Format("{0},/",
+                        TypeBuildThree(comobj, 3)));
+                }
+                if (comobj is System.Array || comobj is IList)
+                {
+                    testSB.Append(string.Format("{0},/",
+                        SerlizeListObject2((System.Collections.IEnumerable)comobj, path, type, name)));
+                }
+                if (comobj is GameObject)
+                {
+                    GameObject newGO = (GameObject)comobj;
+                    testSB.Append(string.Format("{0},/",
+                        TypeBuildZero(newGO.name, 10)));
+                }
+
+
+            }
+
+
+
+            testSB.Remove(testSB.Length - 1, 1);
+            testSB.Remove(testSB.Length - 2, 2);
+
+            testSB.Append("]");
+            testSB.Append("</" + name + ">");
+            string returnThis = testSB.ToString();
+
+
+
+            if (inFile.Length > 0)
+            {
+
+                nodeStringBuild.Append(testSB.ToString());
+
+                return returnThis;
+
+            }
+            else
+            {
+
+                nodeStringBuild.Append(testSB.ToString());
+
+                return returnThis;
+            }
+        }
+
+        private string SerlizeListObject2(System.Collections.IEnumerable obj, string path, int type, string name)
+        {
+            string inFile = string.Empty;
+
+
+            if (File.Exists(path))
+            {
+                inFile = File.ReadAllText(path);
+            }
+
+            string currentString = "{" + string.Format("\"name\":#{0}#\",", name);
+
+            StringBuilder testSB = new StringBuilder();
+            testSB.Append("[");
+
+            foreach (object comobj in obj)
+            {
+                if (comobj is System.String)
+                {
+                    testSB.Append(string.Format("{0},",
+                        TypeBuildZero(comobj, 0)));
+                }
+                if (comobj is System.Int32)
+                {
+                    testSB.Append(string.Format("{0},",
+                        TypeBuildOne(comobj, 1)));
+                }
+                if (comobj is System.Single)
+                {
+                    testSB.Append(string.Format("{0},",
+                       TypeBuildOne(comobj, 4)));
+                }
+                if (comobj is System.Double)
+                {
+                    testSB.Append(string.Format("{0},",
+                       TypeBuildOne(comobj, 5)));
+                }
+                if (comobj is System.Boolean)
+                {
+                    testSB.Append(string.Format("{0},",
+                       TypeBuildOne(comobj, 6)));
+                }
+                if (comobj is UnityEngine.Vector2)
+                {
+                    testSB.Append(string.Format("{0},",
+                        TypeBuildTwo(comobj, 2)));
+                }
+                if (comobj is UnityEngine.Vector3)
+                {
+                    testSB.Append(string.Format("{0},",
+                        TypeBuildThree(comobj, 3)));
+                }
+                if (comobj is System.Array || comobj is IList)
+                {
+                   
+                    testSB.Append(string.Format("{0},",
+                        SerlizeListObject2((System.Collections.IEnumerable)comobj, path, type, name)));
+                }
+            }
+
+            testSB.Remove(testSB.Length - 1, 1);
+            testSB.Append("]");
+
+
+
+            string returnThis = testSB.ToString();
+
+            return returnThis;
+
+        }
+
+
+
+
+
+
+
+
+
+        private System.Collections.IList Create(Flow flow)
+        {
+
+            return new AotList();
+        }
+
+
+     
+        protected virtual int ArgumentLimit()
+        {
+            return 100;
+        }
+
+        private string TypeBuildZero(object obj, int type = 0)
+        {
+            string typeValue = (string)obj;
+
+            string output =
+            string.Format("\"type\":#{0}#,"
+            , type) +
+            ("\"value\":" +
+            string.Format("#\"{0}\"#", typeValue) + "}");
+
+            output +=
+                ("}");
+
+            return output;
+        }
+
+        private string TypeBuildOne(object obj, int type)
+        {
+            string output =
+            string.Format("\"type\":#{0}#,", type) +
+           ("\"value\":{"
+           + string.Format("#{0}#", obj.ToString()) + "}");
+
+            output +=
+                ("}");
+
+
+
+            return output;
+        }
+
+        private string TypeBuildTwo(object obj, int type = 2)
+        {
+            UnityEngine.Vector2 inStr = (UnityEngine.Vector2)obj;
+
+            string output =
+            string.Format("\"type\":#{0}#,", type) +
+            ("\"value\":{\"x\":")
+            + string.Format("#{0}#,\"y\":#{1}#", inStr.x, inStr.y) + "}";
+
+            output +=
+                ("}");
+
+            return output;
+        }
+
+        private string TypeBuildThree(object obj, int type = 3)
+        {
+            UnityEngine.Vector3 inStr = (UnityEngine.Vector3)obj;
+
+            string output = 
+            string.Format("\"type\":#{0}#,", type) +
+            ("\"value\":{\"x\":")
+            + string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", inStr.x, inStr.y, inStr.z) + "}";
+
+            output +=
+                ("}");
+
+
+            return output;
+        }
+
+        public static string GetLandeDorVersion()
+        {
+            return _ver;
+        }
+
+        public string GetLandeDorVersions()
+        {
+
+            return _vers;
+        }
+
+        private string BuildJson(object obj, string path, int type, string name, string nodeNames)
+        {
+            
+
+            string output = string.Empty;
+
+
+            string inFile = string.Empty;
+            if (File.Exists(path))
+            {
+                inFile = File.ReadAllText(path);
+            }
+
+
+            //GameObject
+            if (type == 10)
+            {
+                GameObject go = (GameObject)obj;
+
+                //first
+                string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
+                string currentStringDataType = string.Format("\"type\":#{0}#,", type);
+                string currentStringValueB = "\"value\":" + string.Format ("#\"{0}\"#", ((UnityEngine.Object)go).name) + "}";
+
+                string top = currentString + currentStringDataType + currentStringValueB + "}</" + name + ">";
+
+                output = top;
+
+                if (inFile.Length > 0)
+                {
+                    nodeStringBuild.Append(top);
+                }
+                else
+                {
+                    nodeStringBuild.Append(top);
+                }
+            }
+
+            //String
+            if (type == 0)
+            {
+                string inStr = (string)obj;
+
+                //first
+                string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
+                string currentStringDataType = string.Format("\"type\":#{0}#,", type);
+                string currentStringValueB = "\"value\":" + string.Format("#\"{0}\"#", inStr) + "}";
+                string top = currentString + currentStringDataType + currentStringValueB + "}</" + name + ">";
+                output = top;
+                
+                if (inFile.Length > 0)
+                {
+                    nodeStringBuild.Append(top);
+                }
+                else
+                {
+                    nodeStringBuild.Append(top);
+                }
+        }
+
+            //Int
+            if (type == 1)
+            {
+                string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
+                string currentStringDataType = string.Format("\"type\":#{0}#,", type);
+                string currentStringSize = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
+                string top = currentString + currentStringDataType + currentStringSize + "}</" + name + ">";
+                output = top;
+                if (inFile.Length > 0)
+                {
+                    nodeStringBuild.Append(top);
+                }
+                else
+                {
+                    nodeStringBuild.Append(top);
+                }
+            }
+
+            // Float
+            if (type == 4)
+            {
+                string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
+                string currentStringDataType = string.Format("\"type\":#{0}#,", type);
+                string currentStringSize = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
+                string top = currentString + currentStringDataType + currentStringSize + "}</" + name + ">";
+                output = top;
+                if (inFile.Length > 0)
+                {
+                    nodeStringBuild.Append(top);
+                }
+                else
+                {
+                    nodeStringBuild.Append(top);
+                }
+            }
+
+
+            if (type == 5 || type == 6)
+            {
+                string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
+                string currentStringDataType = string.Format("\"type\":#{0}#,", type);
+                string currentStringSize = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
+                string top = currentString + currentStringDataType + currentStringSize + "}</" + name + ">";
+                output = top;
+                if (inFile.Length > 0)
+                {
+                    nodeStringBuild.Append(top);
+                }
+                else
+                {
+                    nodeStringBuild.Append(top);
+                }
+            }
+
+            // Vector 2
+            if (type == 2)
+            {
+                UnityEngine.Vector2 inStr = (UnityEngine.Vector2)obj;
+
+                //first
+                string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
+
+                //second
+                string currentStringDataType = string.Format("\"type\":#{0}#,", type);
+                string currentStringValue = "\"value\":{\"x\":" + string.Format("#{0}#,\"y\":#{1}#", inStr.x, inStr.y) + "}";
+
+                string top = currentString + currentStringDataType + currentStringValue + "}</" + name + ">";
+
+                output = top;
+
+                if (inFile.Length > 0)
+                {
+                    nodeStringBuild.Append(top);
+                }
+                else
+                {
+                    nodeStringBuild.Append(top);
+                }
+            }
+
+            //Vector 3
+            if (type == 3)
+            {
+                UnityEngine.Vector3 inStr = (UnityEngine.Vector3)obj;
+
+                //first
+                string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
+
+                //second
+                string currentStringDataType = string.Format("\"type\":#{0}#,", type);
+                string currentStringValue = "\"value\":{\"x\":" + string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", inStr.x, inStr.y, inStr.z) + "}";
+
+                string top = currentString + currentStringDataType + currentStringValue + "}</" + name + ">";
+
+                output = top;
+
+
+                if (inFile.Length > 0)
+                {
+                    nodeStringBuild.Append(top);
+                }
+                else
+                {
+                    nodeStringBuild.Append(top);
+                }
+            }
+            return output;
+        }
+    }
+}
