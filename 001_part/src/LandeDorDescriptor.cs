@@ -6,11 +6,11 @@ using UnityEngine;
 /// <summary>
 /// Makes Bolt use this descriptor for CJ.LandeDor nodes.
 /// </summary>
-[Descriptor(typeof(ZENRERIX.LandeDor))]
-public class LandeDorDescriptor : UnitDescriptor<ZENRERIX.LandeDor>
+[Descriptor(typeof(ZENRERIX.LandeDorV103))]
+public class LandeDorDescriptor : UnitDescriptor<ZENRERIX.LandeDorV103>
 {
     private static Texture2D _icon;
-    public LandeDorDescriptor(ZENRERIX.LandeDor target) : base(target)
+    public LandeDorDescriptor(ZENRERIX.LandeDorV103 target) : base(target)
     {
     }
 
