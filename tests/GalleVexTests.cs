@@ -1,0 +1,54 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+using ZENRERIX;
+
+namespace Tests
+{
+    public class GalleVexTests : Host
+    {
+        private readonly GalleVex vex = new GalleVex();
+        private readonly MonoBehaviour script = new MonoBehaviour();
+
+        [Fact]
+        public void SaveLandeDorThenLoadLandeDor()
+        {
+            vex.SaveLandeDor("Player", "name", "Ada", "slot", script);
+            vex.SaveLandeDor("Player", "score", 42, "slot", script);
+            vex.SaveLandeDor("Player", "items", new List<object> { "sword", 3, true }, "slot", script);
+
+            Assert.Equal("Ada", vex.LoadLandeDor("Player", "name", "slot"));
+            Assert.Equal(42, vex.LoadLandeDor("Player", "score", "slot"));
+            Assert.Equal(new ArrayList { "sword", 3, true }, vex.LoadLandeDor("Player", "items", "slot"));
+            Assert.Equal(false, vex.LoadLandeDor("Player", "missing", "slot"));
+            Assert.Equal(false, vex.LoadLandeDor("Player", "name", "unsaved"));
+        }
+
+        [Fact]
+        public void ASecondSaveReplacesTheValueAndAHashIsRefused()
+        {
+            vex.SaveLandeDor("Player", "name", "Ada", "slot", script);
+            vex.SaveLandeDor("Player", "name", "Bea", "slot", script);
+            vex.SaveLandeDor("Player", "name", "C#", "slot", script);
+            vex.SaveLandeDor("Other", "name", "Cy", "slot", script);
+
+            Assert.Contains("Cannot Save \"#\"", Log);
+            Assert.Equal("Bea", vex.LoadLandeDor("Player", "name", "slot"));
+            Assert.Equal("Cy", vex.LoadLandeDor("Other", "name", "slot"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(
+                File.ReadAllText(Path.Combine(DefaultSave, "slot.json")), "<Player_name>"));
+        }
+
+        [Fact]
+        public void IsPersistentUsesPersistentDataPath()
+        {
+            vex.SaveLandeDor("", "v", new Vector3(1, 2, 3), "", script, isPersistent: true);
+
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "LandeDor.json")));
+            Assert.Equal(new Vector3(1, 2, 3), vex.LoadLandeDor("", "v", "", isPersistent: true));
+            Assert.Equal(false, vex.LoadLandeDor("", "v", ""));
+        }
+    }
+}
