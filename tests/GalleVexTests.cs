@@ -50,5 +50,14 @@ namespace Tests
             Assert.Equal(new Vector3(1, 2, 3), vex.LoadLandeDor("", "v", "", isPersistent: true));
             Assert.Equal(false, vex.LoadLandeDor("", "v", ""));
         }
+
+        [Fact]
+        public void ListsOfVectorsAndNumbersComeBackAsSaved()
+        {
+            var list = new List<object> { new Vector2(1, 2), new Vector2(3, 4), new Vector3(5, 6, 7), 8, 9.5f };
+            vex.SaveLandeDor("Player", "l", list, "slot", script);
+
+            Assert.Equal(new ArrayList(list), vex.LoadLandeDor("Player", "l", "slot"));
+        }
     }
 }

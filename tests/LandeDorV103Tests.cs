@@ -157,5 +157,18 @@ namespace Tests
             Fire(unit.deleteFile);
             Assert.False(File.Exists(renamed));
         }
+
+        [Fact]
+        public void ListsOfVectorsAndNumbersComeBackAsSaved()
+        {
+            var list = new List<object> { new Vector2(1, 2), new Vector2(3, 4), new Vector3(5, 6, 7), 8, 9.5f };
+            Fire(NewUnit("slot", "Player", ("l", list)).enter);
+            var unit = Loader("slot", "Player", "l");
+            var collector = new Collector(unit);
+
+            Fire(unit.load);
+
+            Assert.Equal(new ArrayList(list), collector.values[0]);
+        }
     }
 }

@@ -150,7 +150,7 @@ namespace ZENRERIX
 
             FileInfo fi = new FileInfo(path2);
 
-            string renamePath = fi.DirectoryName + "\\" + fileRename2;
+            string renamePath = Path.Combine(fi.DirectoryName, fileRename2);
             if (Path.GetExtension(renamePath).ToLower() != ".json")
             {
                 renamePath = renamePath + ".json";
@@ -340,12 +340,12 @@ namespace ZENRERIX
                                 {
                                     ArrayList theValues = new ArrayList();
                                     int arrayCount = int.Parse(spitsJson[i + 4]);
-                                    for (int x = 0; x < arrayCount; x++)
+                                    for (int x = 0, extra = 0; x < arrayCount; x++)
                                     {
-                                        string lType = spitsJson[i + 6 + (x * 4)];
+                                        string lType = spitsJson[i + 6 + (x * 4 + extra)];
 
 
-                                        string valueHolder = spitsJson[i + 8 + (x * 4)];
+                                        string valueHolder = spitsJson[i + 8 + (x * 4 + extra)];
 
                                         if (int.Parse(lType) == 0)
                                         {
@@ -364,22 +364,24 @@ namespace ZENRERIX
                                         {
 
 
-                                            string valueHolder2 = spitsJson[i + 10 + (x * 4)];
+                                            string valueHolder2 = spitsJson[i + 10 + (x * 4 + extra)];
                                             Vector2 valueholders = new Vector2(float.Parse(valueHolder),
                                                                                float.Parse(valueHolder2));
                                             theValues.Add(valueholders);
+                                            extra += 2;
                                         }
                                         if (int.Parse(lType) == 3)
                                         {
 
 
-                                            string valueHolder2 = spitsJson[i + 10 + (x * 4)];
+                                            string valueHolder2 = spitsJson[i + 10 + (x * 4 + extra)];
 
-                                            string valueHolder3 = spitsJson[i + 12 + (x * 4)];
+                                            string valueHolder3 = spitsJson[i + 12 + (x * 4 + extra)];
                                             Vector3 valueholders = new Vector3(float.Parse(valueHolder),
                                                                                float.Parse(valueHolder2),
                                                                                float.Parse(valueHolder3));
                                             theValues.Add(valueholders);
+                                            extra += 4;
                                         }
                                         if (int.Parse(lType) == 4)
                                         {
@@ -643,12 +645,12 @@ namespace ZENRERIX
                             {
                                 ArrayList theValues = new ArrayList();
                                 int arrayCount = int.Parse(spitsJson[i + 4]);
-                                for (int x = 0; x < arrayCount; x++)
+                                for (int x = 0, extra = 0; x < arrayCount; x++)
                                 {
-                                    string lType = spitsJson[i + 6 + (x * 4)];
+                                    string lType = spitsJson[i + 6 + (x * 4 + extra)];
 
 
-                                    string valueHolder = spitsJson[i + 8 + (x * 4)];
+                                    string valueHolder = spitsJson[i + 8 + (x * 4 + extra)];
 
                                     if (int.Parse(lType) == 0)
                                     {
@@ -667,22 +669,24 @@ namespace ZENRERIX
                                     {
 
 
-                                        string valueHolder2 = spitsJson[i + 10 + (x * 4)];
+                                        string valueHolder2 = spitsJson[i + 10 + (x * 4 + extra)];
                                         Vector2 valueholders = new Vector2(float.Parse(valueHolder),
                                                                            float.Parse(valueHolder2));
                                         theValues.Add(valueholders);
+                                        extra += 2;
                                     }
                                     if (int.Parse(lType) == 3)
                                     {
 
 
-                                        string valueHolder2 = spitsJson[i + 10 + (x * 4)];
+                                        string valueHolder2 = spitsJson[i + 10 + (x * 4 + extra)];
 
-                                        string valueHolder3 = spitsJson[i + 12 + (x * 4)];
+                                        string valueHolder3 = spitsJson[i + 12 + (x * 4 + extra)];
                                         Vector3 valueholders = new Vector3(float.Parse(valueHolder),
                                                                            float.Parse(valueHolder2),
                                                                            float.Parse(valueHolder3));
                                         theValues.Add(valueholders);
+                                        extra += 4;
                                     }
                                     if (int.Parse(lType) == 4)
                                     {

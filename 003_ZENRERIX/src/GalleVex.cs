@@ -329,10 +329,10 @@ namespace ZENRERIX
                             {
 
                                 int numOfEntries = int.Parse(splitString[i + 4]);
-                                for (int x = 0; x < numOfEntries; x ++)
+                                for (int x = 0, extra = 0; x < numOfEntries; x ++)
                                 {
-                                    string pType = splitString[i + 6 + (x * 4)];
-                                    string pString = splitString[i + 8 + (x * 4)];
+                                    string pType = splitString[i + 6 + (x * 4 + extra)];
+                                    string pString = splitString[i + 8 + (x * 4 + extra)];
 
                                     if (int.Parse(pType) == 0)
                                     {
@@ -349,16 +349,18 @@ namespace ZENRERIX
                                     if (int.Parse(pType) == 2)
                                     {
 
-                                        string pString2 = splitString[i + 10 + (x * 4)];
+                                        string pString2 = splitString[i + 10 + (x * 4 + extra)];
                                         Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
                                         alist.Add(Lvector);
+                                        extra += 2;
                                     }
                                     if (int.Parse(pType) == 3)
                                     {
-                                        string pString2 = splitString[i + 10 + (x * 4)]; 
-                                        string pString3 = splitString[i + 12 + (x * 4)];
+                                        string pString2 = splitString[i + 10 + (x * 4 + extra)]; 
+                                        string pString3 = splitString[i + 12 + (x * 4 + extra)];
                                         Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
                                         alist.Add(Lvector);
+                                        extra += 4;
                                     }
                                     if (int.Parse(pType) == 4)
                                     {
@@ -548,10 +550,10 @@ namespace ZENRERIX
 
                                 int numOfEntries = int.Parse(splitString[i + 4]);
 
-                                for (int x = 0; x < numOfEntries; x++)
+                                for (int x = 0, extra = 0; x < numOfEntries; x++)
                                 {
-                                    string pType = splitString[i + 6 + (x * 4)];
-                                    string pString = splitString[i + 8 + (x * 4)];
+                                    string pType = splitString[i + 6 + (x * 4 + extra)];
+                                    string pString = splitString[i + 8 + (x * 4 + extra)];
 
                                     if (int.Parse(pType) == 0)
                                     {
@@ -568,16 +570,18 @@ namespace ZENRERIX
                                     if (int.Parse(pType) == 2)
                                     {
 
-                                        string pString2 = splitString[i + 10 + (x * 4)];
+                                        string pString2 = splitString[i + 10 + (x * 4 + extra)];
                                         Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
                                         alist.Add(Lvector);
+                                        extra += 2;
                                     }
                                     if (int.Parse(pType) == 3)
                                     {
-                                        string pString2 = splitString[i + 10 + (x * 4)];
-                                        string pString3 = splitString[i + 12 + (x * 4)];
+                                        string pString2 = splitString[i + 10 + (x * 4 + extra)];
+                                        string pString3 = splitString[i + 12 + (x * 4 + extra)];
                                         Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
                                         alist.Add(Lvector);
+                                        extra += 4;
                                     }
                                     if (int.Parse(pType) == 4)
                                     {
@@ -794,10 +798,10 @@ namespace ZENRERIX
                             {
 
                                 int numOfEntries = int.Parse(splitString[i + 4]);
-                                for (int x = 0; x < numOfEntries; x++)
+                                for (int x = 0, extra = 0; x < numOfEntries; x++)
                                 {
-                                    string pType = splitString[i + 6 + (x * 4)];
-                                    string pString = splitString[i + 8 + (x * 4)];
+                                    string pType = splitString[i + 6 + (x * 4 + extra)];
+                                    string pString = splitString[i + 8 + (x * 4 + extra)];
 
                                     if (int.Parse(pType) == 0)
                                     {
@@ -814,17 +818,19 @@ namespace ZENRERIX
                                     if (int.Parse(pType) == 2)
                                     {
 
-                                        string pString2 = splitString[i + 10 + (x * 4)];
+                                        string pString2 = splitString[i + 10 + (x * 4 + extra)];
                                         Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
                                        
                                         alist.Add(Lvector);
+                                        extra += 2;
                                     }
                                     if (int.Parse(pType) == 3)
                                     {
-                                        string pString2 = splitString[i + 10 + (x * 4)];
-                                        string pString3 = splitString[i + 12 + (x * 4)];
+                                        string pString2 = splitString[i + 10 + (x * 4 + extra)];
+                                        string pString3 = splitString[i + 12 + (x * 4 + extra)];
                                         Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
                                         alist.Add(Lvector);
+                                        extra += 4;
                                     }
                                     if (int.Parse(pType) == 4)
                                     {
