@@ -54,6 +54,23 @@ vex.SaveLandeDor("Script", "lives", 3, "example-script", script);
 Console.WriteLine("GalleVex inventory: " + Printer.Show(vex.LoadLandeDor("Script", "inventory", "example-script")));
 Console.WriteLine("GalleVex lives: " + vex.LoadLandeDor("Script", "lives", "example-script"));
 
+// With the address of the cloud save service's stand-in given, as the README starts it: the same through the cloud.
+if (args.Length > 0)
+{
+    Application.cloudProjectId = "example-game";
+    LandeDorV103.cloudUrl = GalleVex.cloudUrl = args[0];
+    unit.defaultValues["isCloud"] = true;
+    unit.defaultValues["isEncrypted"] = false;
+    unit.defaultValues["DevID"] = "dev";
+    unit.defaultValues["UserID"] = "player";
+    Console.WriteLine("Save and Load, isCloud");
+    Flow.New(new GraphReference()).Run(unit.enter);
+    Flow.New(new GraphReference()).Run(unit.load);
+    vex.SaveLandeDorCloud("lives", 3, "dev", "player", script);
+    script.StartCoroutine(vex.LoadLandeDorCloud("lives", "dev", "player", script,
+                                                value => Console.WriteLine("GalleVex cloud lives: " + value)));
+}
+
 // As the Bolt editor would: the descriptor marked for the unit's type, and the icon that it gives.
 Type descriptorType = typeof(LandeDorDescriptor).Assembly.GetTypes()
     .First(type => type.GetCustomAttribute<DescriptorAttribute>()?.type == typeof(LandeDorV103));

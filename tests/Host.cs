@@ -53,7 +53,7 @@ namespace Tests
             Flow.New(new GraphReference()).Run(input);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Console.SetOut(console);
             Directory.Delete(root, true);

@@ -25,6 +25,8 @@ namespace ZENRERIX
     {
         private string _vers = "1.0.3";
         private static string _ver = "1.0.3";
+        /// The cloud save service's address, that its URLs are built from.
+        public static string cloudUrl = "http://cloud.example/Unity/Cloud/";
         [Serialize]
         public GraphReference reference;
         [Serialize]
@@ -470,7 +472,7 @@ namespace ZENRERIX
             string unityid = Application.cloudProjectId;
 
             byte[] result = System.Text.Encoding.UTF8.GetBytes(devID2);
-            string url = "http://cloud.example/Unity/Cloud/users.php";
+            string url = cloudUrl + "users.php";
 
 
             List<IMultipartFormSection> postParam = new List<IMultipartFormSection>
@@ -809,7 +811,7 @@ namespace ZENRERIX
 
 
 
-            string url = "http://cloud.example/Unity/Cloud/users.php";
+            string url = cloudUrl + "users.php";
 
 
             List<IMultipartFormSection> postParam = new List<IMultipartFormSection>
@@ -1152,7 +1154,7 @@ namespace ZENRERIX
             string userID2 = flow.GetValue<string>(userID);
             string unityid = Application.cloudProjectId;
             byte[] result = System.Text.Encoding.UTF8.GetBytes(action);
-            string url = "http://cloud.example/Unity/Cloud/usersWrite.php";
+            string url = cloudUrl + "usersWrite.php";
 
 
             List<IMultipartFormSection> postParam = new List<IMultipartFormSection>
@@ -1218,7 +1220,7 @@ namespace ZENRERIX
             string userID2 = flow.GetValue<string>(userID);
             string unityid = Application.cloudProjectId;
             byte[] result = System.Text.Encoding.UTF8.GetBytes(action);
-            string url = "http://cloud.example/Unity/Cloud/usersAppend.php";
+            string url = cloudUrl + "usersAppend.php";
 
 
             List<IMultipartFormSection> postParam = new List<IMultipartFormSection>

@@ -49,6 +49,9 @@ namespace ZENRERIX
 
         private static string _ver = "1.0.3";
 
+        /// The cloud save service's address, that its URLs are built from.
+        public static string cloudUrl = "https://cloud.example/Unity/Cloud/";
+
         private void CreateLists()
         {
 
@@ -634,7 +637,7 @@ namespace ZENRERIX
             
             string gameID = Application.cloudProjectId;
             byte[] pID = Encoding.UTF8.GetBytes(devid);
-            string url = "https://cloud.example/Unity/Cloud/users.php";
+            string url = cloudUrl + "users.php";
 
             List<IMultipartFormSection> formData = new List<IMultipartFormSection>
             {
@@ -919,7 +922,7 @@ namespace ZENRERIX
 
 
 
-            string url = "https://cloud.example/Unity/Cloud/users.php";
+            string url = cloudUrl + "users.php";
 
             List<IMultipartFormSection> formData = new List<IMultipartFormSection>
             {
@@ -1228,7 +1231,7 @@ namespace ZENRERIX
         {
             string gameID = Application.cloudProjectId;
             byte[] pID = Encoding.UTF8.GetBytes(action);
-            string url = "https://cloud.example/Unity/Cloud/usersWrite.php";
+            string url = cloudUrl + "usersWrite.php";
 
             List<IMultipartFormSection> formData = new List<IMultipartFormSection>
         {
@@ -1285,7 +1288,7 @@ namespace ZENRERIX
         {
             string gameID = Application.cloudProjectId;
             byte[] pID = Encoding.UTF8.GetBytes(action);
-            string url = "https://cloud.example/Unity/Cloud/usersAppend.php";
+            string url = cloudUrl + "usersAppend.php";
 
             List<IMultipartFormSection> formData = new List<IMultipartFormSection>
         {
