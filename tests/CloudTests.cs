@@ -61,10 +61,14 @@ namespace Tests
             Fire(loader.load);
             Assert.Equal(new object[] { new ArrayList { new Vector2(1, 2), 3 }, 5 }, collector.values);
 
+            // Both fields change: one read and one write of the whole text, so no older text can arrive last.
             saver.defaultValues["Value0"] = 6;
+            saver.defaultValues["Value1"] = new List<object> { 4 };
+            int sent = requests;
             Fire(saver.enter);
+            Assert.Equal(sent + 2, requests);
             Fire(loader.load);
-            Assert.Equal(6, collector.values[1]);
+            Assert.Equal(new object[] { new ArrayList { 4 }, 6 }, collector.values);
         }
 
         [Fact]

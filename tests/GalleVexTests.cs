@@ -24,18 +24,34 @@ namespace Tests
             Assert.Equal(new ArrayList { "sword", 3, true }, vex.LoadLandeDor("Player", "items", "slot"));
             Assert.Equal(false, vex.LoadLandeDor("Player", "missing", "slot"));
             Assert.Equal(false, vex.LoadLandeDor("Player", "name", "unsaved"));
+
+            Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources"));
+            File.WriteAllText(Path.Combine(Application.dataPath, "Resources/hero.prefab"), "");
+            vex.SaveLandeDor("Player", "hero", new GameObject("hero"), "slot", script);
+            Assert.Equal("hero", Assert.IsType<GameObject>(vex.LoadLandeDor("Player", "hero", "slot")).name);
+        }
+
+        [Fact]
+        public void IsEncryptAddsANodeToAFileWithoutAHash()
+        {
+            vex.SaveLandeDor("Player", "name", "Ada", "slot", script);
+            vex.SaveLandeDor("Other", "name", "Cy", "slot", script, isEncrypt: true);
+
+            Assert.Equal("Ada", vex.LoadLandeDor("Player", "name", "slot"));
+            Assert.Equal("Cy", vex.LoadLandeDor("Other", "name", "slot"));
+            Assert.Contains("<hashOfContents>", File.ReadAllText(Path.Combine(DefaultSave, "slot.json")));
         }
 
         [Fact]
         public void ASecondSaveReplacesTheValueAndAHashIsRefused()
         {
             vex.SaveLandeDor("Player", "name", "Ada", "slot", script);
-            vex.SaveLandeDor("Player", "name", "Bea", "slot", script);
+            vex.SaveLandeDor("Player", "name", "Bea $1", "slot", script);
             vex.SaveLandeDor("Player", "name", "C#", "slot", script);
             vex.SaveLandeDor("Other", "name", "Cy", "slot", script);
 
             Assert.Contains("Cannot Save \"#\"", Log);
-            Assert.Equal("Bea", vex.LoadLandeDor("Player", "name", "slot"));
+            Assert.Equal("Bea $1", vex.LoadLandeDor("Player", "name", "slot"));
             Assert.Equal("Cy", vex.LoadLandeDor("Other", "name", "slot"));
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(
                 File.ReadAllText(Path.Combine(DefaultSave, "slot.json")), "<Player_name>"));
@@ -55,9 +71,11 @@ namespace Tests
         public void ListsOfVectorsAndNumbersComeBackAsSaved()
         {
             var list = new List<object> { new Vector2(1, 2), new Vector2(3, 4), new Vector3(5, 6, 7), 8, 9.5f };
+            vex.SaveLandeDor("Player", "e", new List<object>(), "slot", script);
             vex.SaveLandeDor("Player", "l", list, "slot", script);
 
             Assert.Equal(new ArrayList(list), vex.LoadLandeDor("Player", "l", "slot"));
+            Assert.Equal(new ArrayList(), vex.LoadLandeDor("Player", "e", "slot"));
         }
     }
 }

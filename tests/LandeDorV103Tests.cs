@@ -52,13 +52,19 @@ namespace Tests
             Assert.StartsWith("<Default><Default_a>", File.ReadAllText(Path.Combine(DefaultSave, "LandeDor.json")));
             Assert.True(File.Exists(Path.Combine(DefaultSave, "named.json")));
             Assert.False(File.Exists(Path.Combine(DefaultSave, "named.json.json")));
+
+            var unit = NewUnit("reused", "Player", ("a", 1));
+            Fire(unit.enter);
+            unit.defaultValues["Node Name"] = "";
+            Fire(unit.enter);
+            Assert.Contains("<Default><Default_a>", File.ReadAllText(Path.Combine(DefaultSave, "reused.json")));
         }
 
         [Fact]
         public void ASecondSaveReplacesANameAndANewNameJoinsItsNode()
         {
             Fire(NewUnit("slot", "Player", ("a", 1)).enter);
-            Fire(NewUnit("slot", "Player", ("a", 2), ("b", "new")).enter);
+            Fire(NewUnit("slot", "Player", ("a", 2), ("b", "new $1")).enter);
             Fire(NewUnit("slot", "Other", ("a", 3)).enter);
 
             string text = File.ReadAllText(Path.Combine(DefaultSave, "slot.json"));
@@ -66,7 +72,7 @@ namespace Tests
             var player = Loader("slot", "Player", "a", "b");
             var collector = new Collector(player);
             Fire(player.load);
-            Assert.Equal(new object[] { 2, "new" }, collector.values);
+            Assert.Equal(new object[] { 2, "new $1" }, collector.values);
             var other = Loader("slot", "Other", "a");
             collector = new Collector(other);
             Fire(other.load);
@@ -138,6 +144,14 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "slot.json")));
             Assert.False(File.Exists(Path.Combine(DefaultSave, "slot.json")));
             Assert.Equal(new object[] { "kept" }, collector.values);
+
+            // As in a built player, where the project's Assets folders are not there.
+            Directory.Delete(DefaultSave);
+            unit.defaultValues["isEncrypted"] = true;
+            Fire(unit.enter);
+            Fire(unit.load);
+            Assert.Equal(new object[] { "kept" }, collector.values);
+            Assert.False(collector.ishacked);
         }
 
         [Fact]
@@ -156,19 +170,41 @@ namespace Tests
             unit.defaultValues["path"] = renamed;
             Fire(unit.deleteFile);
             Assert.False(File.Exists(renamed));
+
+            unit.defaultValues["path"] = "slot";
+            Fire(unit.enter);
+            Fire(unit.renameControl);
+            Assert.True(File.Exists(renamed));
+            unit.defaultValues["path"] = "renamed";
+            Fire(unit.deleteFile);
+            Assert.False(File.Exists(renamed));
         }
 
         [Fact]
         public void ListsOfVectorsAndNumbersComeBackAsSaved()
         {
             var list = new List<object> { new Vector2(1, 2), new Vector2(3, 4), new Vector3(5, 6, 7), 8, 9.5f };
-            Fire(NewUnit("slot", "Player", ("l", list)).enter);
-            var unit = Loader("slot", "Player", "l");
+            Fire(NewUnit("slot", "Player", ("e", new List<object>()), ("l", list)).enter);
+            var unit = Loader("slot", "Player", "l", "e");
             var collector = new Collector(unit);
 
             Fire(unit.load);
 
-            Assert.Equal(new ArrayList(list), collector.values[0]);
+            Assert.Equal(new object[] { new ArrayList(list), new ArrayList() }, collector.values);
+        }
+
+        [Fact]
+        public void APrefabComesBackFromResources()
+        {
+            Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources"));
+            File.WriteAllText(Path.Combine(Application.dataPath, "Resources/hero.prefab"), "");
+            Fire(NewUnit("slot", "Player", ("p", new GameObject("hero"))).enter);
+            var unit = Loader("slot", "Player", "p");
+            var collector = new Collector(unit);
+
+            Fire(unit.load);
+
+            Assert.Equal("hero", Assert.IsType<GameObject>(collector.values[0]).name);
         }
     }
 }

@@ -147,7 +147,7 @@ namespace ZENRERIX
             {
                 return null;
             }
-            string path2 = flow.GetValue<string>(path);
+            string path2 = SavedPath(flow);
             string fileRename2 = flow.GetValue<string>(fileRename);
 
             FileInfo fi = new FileInfo(path2);
@@ -171,13 +171,35 @@ namespace ZENRERIX
             {
                 return null;
             }
-            string path2 = flow.GetValue<string>(path);
+            string path2 = SavedPath(flow);
             if (File.Exists(path2))
             {
                 File.Delete(path2);
             }
 
             return null;
+        }
+        /// The file that Save writes for a path given relative, as Save resolves it.
+        private string SavedPath(Flow flow)
+        {
+            string path2 = flow.GetValue<string>(path);
+            if (Path.IsPathRooted(path2))
+            {
+                return path2;
+            }
+            if (string.IsNullOrEmpty(path2))
+            {
+                path2 = "LandeDor.json";
+            }
+            if (Path.GetExtension(path2).ToLower() != ".json")
+            {
+                path2 = path2 + ".json";
+            }
+            if (flow.GetValue<bool>(isPersistent))
+            {
+                return Application.persistentDataPath + "/" + path2;
+            }
+            return Application.dataPath + "/Belrerel/LandeDor/DefaultSave/" + path2;
         }
         public ControlOutput Loading(Flow flow)
         {
@@ -337,6 +359,10 @@ namespace ZENRERIX
                                 if (int.Parse(spitsJson[i + 2]) == 6)
                                 {
                                     flow.SetValue(this.argumentsOut[count], bool.Parse(spitsJson[i + 4]));
+                                }
+                                if (int.Parse(spitsJson[i + 2]) == 10)
+                                {
+                                    flow.SetValue(this.argumentsOut[count], Resources.Load(spitsJson[i + 4].Replace("\"", ""), typeof(GameObject)));
                                 }
                                 if (int.Parse(spitsJson[i + 2]) == 8)
                                 {
@@ -501,6 +527,11 @@ namespace ZENRERIX
                     Debug.Log("Not in Database");
                 }
             }
+            else
+            {
+                Debug.Log(www.error);
+            }
+            www.Dispose();
 
         }
         private void Processjson(string txt)
@@ -642,6 +673,10 @@ namespace ZENRERIX
                             if (int.Parse(spitsJson[i + 2]) == 6)
                             {
                                 flow.SetValue(this.argumentsOut[count], bool.Parse(spitsJson[i + 4]));
+                            }
+                            if (int.Parse(spitsJson[i + 2]) == 10)
+                            {
+                                flow.SetValue(this.argumentsOut[count], Resources.Load(spitsJson[i + 4].Replace("\"", ""), typeof(GameObject)));
                             }
                             if (int.Parse(spitsJson[i + 2]) == 8)
                             {
@@ -848,6 +883,7 @@ namespace ZENRERIX
                 }
 
             }
+            www.Dispose();
 
 
 
@@ -938,6 +974,7 @@ namespace ZENRERIX
                 nodeStringBuild.Append("<" + nodeName2 + ">");
             }
             string dataBuild = string.Empty;
+            bool changed = false;
             int count = 0;
 
 
@@ -963,6 +1000,7 @@ namespace ZENRERIX
             foreach (var input in arguments)
             {
 
+                dataBuild = string.Empty;
                 object value = flow.GetValue<object>(input);
                 string name = flow.GetValue<string>(theNames[count]);
                 string nameString = nodeName2 + "_" + name;
@@ -1037,7 +1075,7 @@ namespace ZENRERIX
                 {
 
                     string Pattern = "<" + nameString + ">(.*?)</" + nameString + ">";
-                    string replacement3 = dataBuild;
+                    string replacement3 = dataBuild.Replace("$", "$$");
 
                   
 
@@ -1065,7 +1103,7 @@ namespace ZENRERIX
                     }
                     if (!Input2.Contains(replacement3))
                     {
-                        uCoroutine2 = runner2.StartCoroutine(PostDataWrite(jsonString));
+                        changed = true;
                     }
 
                 }
@@ -1075,7 +1113,7 @@ namespace ZENRERIX
 
                     string textContents = reg.Match(jsonString).Groups[1].ToString();
                     string Pattern = "<" + nodeName2 + ">(.*?)</" + nodeName2 + ">";
-                    string replacement3 = "<" + nodeName2 + ">" + textContents + dataBuild + "</" + nodeName2 + ">";
+                    string replacement3 = ("<" + nodeName2 + ">" + textContents + dataBuild + "</" + nodeName2 + ">").Replace("$", "$$");
 
                     string Pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
 
@@ -1092,10 +1130,15 @@ namespace ZENRERIX
                     {
                         jsonString = Regex.Replace(jsonString, Pattern, replacement3, RegexOptions.Singleline);
                     }
-                    uCoroutine2 = runner2.StartCoroutine(PostDataWrite(jsonString));
+                    changed = true;
 
                 }
                 count++;
+            }
+
+            if (changed)
+            {
+                uCoroutine2 = runner2.StartCoroutine(PostDataWrite(jsonString));
             }
 
             Debug.Log("Saved to Cloud");
@@ -1185,6 +1228,7 @@ namespace ZENRERIX
                     Debug.Log("Not in Database ");
                 }
             }
+            www.Dispose();
         }
         public IEnumerator ShowDownloadProgress(UnityWebRequest www,int du)
         {
@@ -1255,6 +1299,7 @@ namespace ZENRERIX
                 }
 
             }
+            www.Dispose();
         }
 
         public ControlOutput Enter(Flow flow)
@@ -1306,6 +1351,7 @@ namespace ZENRERIX
                 return null;
             }
             
+            isNodeName = false;
             if (!string.IsNullOrEmpty(nodeName2) && !isCloud2)
             {
                 isNodeName = true;
@@ -1391,6 +1437,7 @@ namespace ZENRERIX
             foreach (var input in arguments)
             {
 
+                dataBuild = string.Empty;
                 object value = flow.GetValue<object>(input);
                 string name = flow.GetValue<string>(theNames[count]);
                 string nameString = nodeName2 + "_" + name;
@@ -1464,7 +1511,7 @@ namespace ZENRERIX
                 {
 
                     string Pattern = "<" + nameString + ">(.*?)</" + nameString + ">";
-                    string replacement3 = dataBuild;
+                    string replacement3 = dataBuild.Replace("$", "$$");
                   
 
 
@@ -1501,7 +1548,7 @@ namespace ZENRERIX
 
                     string textContents = reg.Match(jsonString).Groups[1].ToString();
                     string Pattern = "<" + nodeName2 + ">(.*?)</" + nodeName2 + ">";
-                    string replacement3 = "<" + nodeName2 + ">" + textContents + dataBuild + "</" + nodeName2 + ">";
+                    string replacement3 = ("<" + nodeName2 + ">" + textContents + dataBuild + "</" + nodeName2 + ">").Replace("$", "$$");
 
                     string Pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
 
@@ -1574,8 +1621,11 @@ namespace ZENRERIX
         private bool LoadEncryption(string jsonString)
         {
             string modifiedJson = string.Empty;
-            File.WriteAllText(Application.dataPath + "/Belrerel/LandeDor/DefaultSave/BelrerelHackTestBefore.json"
-                              , jsonString);
+            if (Directory.Exists(Application.dataPath + "/Belrerel/LandeDor/DefaultSave"))
+            {
+                File.WriteAllText(Application.dataPath + "/Belrerel/LandeDor/DefaultSave/BelrerelHackTestBefore.json"
+                                  , jsonString);
+            }
 
             string Pattern3, encontent, hashedJson;
             bool ishacked;
@@ -1598,8 +1648,11 @@ namespace ZENRERIX
 
 
 
-            File.WriteAllText(Application.dataPath +
-                              "/Belrerel/LandeDor/DefaultSave/BelrerelHackTest.json", hashedJson);
+            if (Directory.Exists(Application.dataPath + "/Belrerel/LandeDor/DefaultSave"))
+            {
+                File.WriteAllText(Application.dataPath +
+                                  "/Belrerel/LandeDor/DefaultSave/BelrerelHackTest.json", hashedJson);
+            }
             SHA256Managed crypt = new SHA256Managed();
             Pattern3 = string.Empty;
             byte[] crypto = crypt.ComputeHash(Encoding.UTF8.GetBytes(hashedJson), 0,
@@ -1748,8 +1801,11 @@ namespace ZENRERIX
 
                 }
             }
-            str1.Remove(str1.Length - 1, 1);
-            str1.Remove(str1.Length - 2, 2);
+            if (count > 0)
+            {
+                str1.Remove(str1.Length - 1, 1);
+                str1.Remove(str1.Length - 2, 2);
+            }
 
 
             // Append some text

@@ -170,7 +170,7 @@ namespace ZENRERIX
 
             if (devID == "" || userID == "")
             {
-                yield return null;
+                yield break;
             }
 
             CreateLists();
@@ -327,6 +327,11 @@ namespace ZENRERIX
                             }
                             
 
+                            if (int.Parse(splitString[i + 2]) == 10)
+                            {
+                                return Resources.Load(splitString[i + 4].Replace("\"", ""), typeof(GameObject));
+                            }
+
                             ArrayList alist = new ArrayList();
                             if (int.Parse(splitString[i + 2]) == 8)
                             {
@@ -414,7 +419,7 @@ namespace ZENRERIX
             if (string.IsNullOrEmpty(Application.cloudProjectId) && isCloudActive)
             {
                 Debug.Log("Missing Cloud Project Id. Click on the cloud button in the toolbar to create a Unity Project ID.");
-                yield return null;
+                yield break;
             }
 
             string cloudDevID = Application.cloudProjectId;
@@ -547,6 +552,11 @@ namespace ZENRERIX
                                 yield return bool.Parse(splitString[i + 4]);
                             }
 
+                            if (int.Parse(splitString[i + 2]) == 10)
+                            {
+                                yield return Resources.Load(splitString[i + 4].Replace("\"", ""), typeof(GameObject));
+                            }
+
                             ArrayList alist = new ArrayList();
                             if (int.Parse(splitString[i + 2]) == 8)
                             {
@@ -652,7 +662,7 @@ namespace ZENRERIX
 
             if (www.isNetworkError || www.isHttpError)
             {
-               
+                Debug.Log(www.error);
             }
             else
             {
@@ -667,6 +677,7 @@ namespace ZENRERIX
                     Debug.Log("Not in Database");
                 }
             }
+            www.Dispose();
 
 
         }
@@ -794,6 +805,11 @@ namespace ZENRERIX
                             if (int.Parse(splitString[i + 2]) == 6)
                             {
                                 return bool.Parse(splitString[i + 4]);
+                            }
+
+                            if (int.Parse(splitString[i + 2]) == 10)
+                            {
+                                return Resources.Load(splitString[i + 4].Replace("\"", ""), typeof(GameObject));
                             }
 
                             ArrayList alist = new ArrayList();
@@ -952,6 +968,7 @@ namespace ZENRERIX
                     Debug.Log("Not in Database");
                 }
             }
+            www.Dispose();
 
 
         }
@@ -1100,7 +1117,7 @@ namespace ZENRERIX
                 {
 
                     string pattern = "<" + Sname + ">(.*?)</" + Sname + ">";
-                    string replacement = anOutString;
+                    string replacement = anOutString.Replace("$", "$$");
 
 
 
@@ -1141,7 +1158,7 @@ namespace ZENRERIX
                     string matchValue = reg.Match(fileText).Groups[1].ToString();
 
                     string pattern = "<" + theNodeName + ">(.*?)</" + theNodeName + ">";
-                    string replacement = "<" + theNodeName + ">" + matchValue + anOutString + "</" + theNodeName + ">";
+                    string replacement = ("<" + theNodeName + ">" + matchValue + anOutString + "</" + theNodeName + ">").Replace("$", "$$");
 
                     string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
                    
@@ -1257,6 +1274,7 @@ namespace ZENRERIX
                     Debug.Log("Not in Database " );
                 }
             }
+            www.Dispose();
 
 
         }
@@ -1318,6 +1336,7 @@ namespace ZENRERIX
                     Debug.Log("Updated in Cloud");
                 }
             }
+            www.Dispose();
 
 
         }
@@ -1353,6 +1372,7 @@ namespace ZENRERIX
             else
 
             {
+                isNodeName = false;
                 if (!string.IsNullOrEmpty(theNodeName) && !isCloudActive)
                 {
                     isNodeName = true;
@@ -1486,7 +1506,7 @@ namespace ZENRERIX
                     {
 
                         string pattern = "<" + Sname + ">(.*?)</" + Sname + ">";
-                        string replacement = anOutString;
+                        string replacement = anOutString.Replace("$", "$$");
 
 
 
@@ -1529,7 +1549,7 @@ namespace ZENRERIX
                         string matchValue = reg.Match(txt).Groups[1].ToString();
 
                         string pattern = "<" + theNodeName + ">(.*?)</" + theNodeName + ">";
-                        string replacement = "<" + theNodeName + ">" + matchValue + anOutString + "</" + theNodeName + ">";
+                        string replacement = ("<" + theNodeName + ">" + matchValue + anOutString + "</" + theNodeName + ">").Replace("$", "$$");
 
                         string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
 
@@ -1581,9 +1601,9 @@ namespace ZENRERIX
                             if (Regex.IsMatch(txt, ("<hashOfContents>"), RegexOptions.Multiline))
                             {
                                 txt = Regex.Replace(txt, pattern2, string.Empty, RegexOptions.Singleline);
-                                nodeOut = txt.Trim() + Environment.NewLine + nodeStringBuild.ToString();
-                                File.WriteAllText(thePath, nodeOut + SaveEncryption(nodeOut));
                             }
+                            nodeOut = txt.Trim() + Environment.NewLine + nodeStringBuild.ToString();
+                            File.WriteAllText(thePath, nodeOut + SaveEncryption(nodeOut));
                         }
                         else
                         {
@@ -1760,8 +1780,11 @@ namespace ZENRERIX
 
 
 
-            testSB.Remove(testSB.Length - 1, 1);
-            testSB.Remove(testSB.Length - 2, 2);
+            if (count > 0)
+            {
+                testSB.Remove(testSB.Length - 1, 1);
+                testSB.Remove(testSB.Length - 2, 2);
+            }
 
             testSB.Append("]");
             testSB.Append("</" + name + ">");

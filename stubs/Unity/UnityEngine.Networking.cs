@@ -69,11 +69,12 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : System.IDisposable
     {
         private static readonly HttpClient client = new HttpClient();
         private readonly string url;
         private readonly List<IMultipartFormSection> sections;
+        private MultipartFormDataContent form;
 
         private UnityWebRequest(string url, List<IMultipartFormSection> sections)
         {
@@ -95,6 +96,12 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, multipartFormSections);
         }
 
+        /// Releases the form that the request sent.
+        public void Dispose()
+        {
+            form?.Dispose();
+        }
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             return new UnityWebRequestAsyncOperation(Send());
@@ -102,7 +109,7 @@ namespace UnityEngine.Networking
 
         private async Task Send()
         {
-            var form = new MultipartFormDataContent();
+            form = new MultipartFormDataContent();
             foreach (IMultipartFormSection section in sections)
             {
                 var part = new ByteArrayContent(section.sectionData);
