@@ -1101,7 +1101,7 @@ namespace ZENRERIX
 
                         jsonString = Regex.Replace(jsonString, Pattern, replacement3, RegexOptions.Singleline);
                     }
-                    if (!Input2.Contains(replacement3))
+                    if (!Input2.Contains(dataBuild))
                     {
                         changed = true;
                     }
