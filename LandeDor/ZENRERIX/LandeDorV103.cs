@@ -7,13 +7,8 @@ using System.IO;
 using System.Security.Cryptography;
 using UnityEngine;
 using System.Text.RegularExpressions;
-using System.Reflection;
-using System.Linq;
 using UnityEngine.Networking;
-using UnityEngine.Scripting;
-using System.Runtime.InteropServices;
 using System.Collections;
-using static UnityEngine.Application;
 namespace ZENRERIX
 {
     /// Custom Unit that Saves and Loads Data as Persistent Data

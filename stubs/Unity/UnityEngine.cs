@@ -158,11 +158,3 @@ namespace UnityEngine
         }
     }
 }
-
-namespace UnityEngine.Scripting
-{
-    /// Unity's mark that keeps a member from being stripped; here only so that the namespace exists.
-    public class PreserveAttribute : Attribute
-    {
-    }
-}
