@@ -427,7 +427,7 @@ namespace ZENRERIX
             if (isCloudActive)
             {
                 object someObj = null;
-                yield return owner.StartCoroutine(Starter((object returnValue) => someObj = returnValue));
+                yield return owner.StartCoroutine(GetJsonFileToLoad((object returnValue) => someObj = returnValue));
                 action(someObj);
                 yield return someObj;
             }
@@ -641,7 +641,7 @@ namespace ZENRERIX
 
 
         //Cloud
-        IEnumerator Starter(System.Action<object> action)
+        IEnumerator GetJsonFileToLoad(System.Action<object> action)
         {
             
             string gameID = Application.cloudProjectId;
@@ -667,8 +667,8 @@ namespace ZENRERIX
             {
                 if (www.downloadHandler.text != "false")
                 {
-                    yield return Processjson(www.downloadHandler.text);
-                    action(Processjson(www.downloadHandler.text));
+                    yield return ProcessJsonToLoad(www.downloadHandler.text);
+                    action(ProcessJsonToLoad(www.downloadHandler.text));
 
                 }
                 else
@@ -681,7 +681,7 @@ namespace ZENRERIX
 
         }
 
-        private object Processjson(string txt)
+        private object ProcessJsonToLoad(string txt)
         {
             string cloudDevID = Application.cloudProjectId;
             string jsonString = string.Empty;
@@ -959,7 +959,7 @@ namespace ZENRERIX
             {
                 if (www.downloadHandler.text != "false")
                 {
-                    Processjson2(www.downloadHandler.text, owner);
+                    ProcessJsonToSave(www.downloadHandler.text, owner);
 
                 }
                 else
@@ -972,7 +972,7 @@ namespace ZENRERIX
 
         }
 
-        private void Processjson2(string txt, MonoBehaviour owner)
+        private void ProcessJsonToSave(string txt, MonoBehaviour owner)
         {
             nodeStringBuild = new StringBuilder();
             string cloudDevID = Application.cloudProjectId;
@@ -1088,7 +1088,7 @@ namespace ZENRERIX
                 {
                     ICollection ay = (ICollection)lst;
                     int count = ay.Count;
-                    anOutString = SerlizeListObject((System.Collections.IEnumerable)lst, count, thePath, 8, Sname, theNodeName);
+                    anOutString = SerializeListObject((System.Collections.IEnumerable)lst, count, thePath, 8, Sname, theNodeName);
                 }
                 if (lst is UnityEngine.GameObject)
                 {
@@ -1477,7 +1477,7 @@ namespace ZENRERIX
                     {
                         ICollection ay = (ICollection)lst;
                         int count = ay.Count;
-                        anOutString = SerlizeListObject((System.Collections.IEnumerable)lst, count, thePath, 8, Sname, theNodeName);
+                        anOutString = SerializeListObject((System.Collections.IEnumerable)lst, count, thePath, 8, Sname, theNodeName);
                     }
                     if (lst is UnityEngine.GameObject)
                     {
@@ -1707,7 +1707,7 @@ namespace ZENRERIX
             return hash;
         }
 
-        private string SerlizeListObject(System.Collections.IEnumerable obj, int count, string path, int type, string name, string nodeNames)
+        private string SerializeListObject(System.Collections.IEnumerable obj, int count, string path, int type, string name, string nodeNames)
         {
             string inFile = string.Empty;
 
@@ -1730,48 +1730,48 @@ namespace ZENRERIX
                 if (comobj is System.String)
                 {
                     testSB.Append(string.Format("{0},/",
-                        TypeBuildZero(comobj, 0)));
+                        TypeBuildText(comobj, 0)));
                 }
                 if (comobj is System.Int32)
                 {
                     testSB.Append(string.Format("{0},/",
-                        TypeBuildOne(comobj, 1)));
+                        TypeBuildValue(comobj, 1)));
                 }
                 if (comobj is System.Single)
                 {
                     testSB.Append(string.Format("{0},/",
-                       TypeBuildOne(comobj, 4)));
+                       TypeBuildValue(comobj, 4)));
                 }
                 if (comobj is System.Double)
                 {
                     testSB.Append(string.Format("{0},/",
-                       TypeBuildOne(comobj, 5)));
+                       TypeBuildValue(comobj, 5)));
                 }
                 if (comobj is System.Boolean)
                 {
                     testSB.Append(string.Format("{0},/",
-                       TypeBuildOne(comobj, 6)));
+                       TypeBuildValue(comobj, 6)));
                 }
                 if (comobj is UnityEngine.Vector2)
                 {
                     testSB.Append(string.Format("{0},/",
-                        TypeBuildTwo(comobj, 2)));
+                        TypeBuildVector2(comobj, 2)));
                 }
                 if (comobj is UnityEngine.Vector3)
                 {
                     testSB.Append(string.Format("{0},/",
-                        TypeBuildThree(comobj, 3)));
+                        TypeBuildVector3(comobj, 3)));
                 }
                 if (comobj is System.Array || comobj is IList)
                 {
                     testSB.Append(string.Format("{0},/",
-                        SerlizeListObject2((System.Collections.IEnumerable)comobj, path, type, name)));
+                        SerializeInnerList((System.Collections.IEnumerable)comobj, path, type, name)));
                 }
                 if (comobj is GameObject)
                 {
                     GameObject newGO = (GameObject)comobj;
                     testSB.Append(string.Format("{0},/",
-                        TypeBuildZero(newGO.name, 10)));
+                        TypeBuildText(newGO.name, 10)));
                 }
 
 
@@ -1808,7 +1808,7 @@ namespace ZENRERIX
             }
         }
 
-        private string SerlizeListObject2(System.Collections.IEnumerable obj, string path, int type, string name)
+        private string SerializeInnerList(System.Collections.IEnumerable obj, string path, int type, string name)
         {
             string inFile = string.Empty;
 
@@ -1828,43 +1828,43 @@ namespace ZENRERIX
                 if (comobj is System.String)
                 {
                     testSB.Append(string.Format("{0},",
-                        TypeBuildZero(comobj, 0)));
+                        TypeBuildText(comobj, 0)));
                 }
                 if (comobj is System.Int32)
                 {
                     testSB.Append(string.Format("{0},",
-                        TypeBuildOne(comobj, 1)));
+                        TypeBuildValue(comobj, 1)));
                 }
                 if (comobj is System.Single)
                 {
                     testSB.Append(string.Format("{0},",
-                       TypeBuildOne(comobj, 4)));
+                       TypeBuildValue(comobj, 4)));
                 }
                 if (comobj is System.Double)
                 {
                     testSB.Append(string.Format("{0},",
-                       TypeBuildOne(comobj, 5)));
+                       TypeBuildValue(comobj, 5)));
                 }
                 if (comobj is System.Boolean)
                 {
                     testSB.Append(string.Format("{0},",
-                       TypeBuildOne(comobj, 6)));
+                       TypeBuildValue(comobj, 6)));
                 }
                 if (comobj is UnityEngine.Vector2)
                 {
                     testSB.Append(string.Format("{0},",
-                        TypeBuildTwo(comobj, 2)));
+                        TypeBuildVector2(comobj, 2)));
                 }
                 if (comobj is UnityEngine.Vector3)
                 {
                     testSB.Append(string.Format("{0},",
-                        TypeBuildThree(comobj, 3)));
+                        TypeBuildVector3(comobj, 3)));
                 }
                 if (comobj is System.Array || comobj is IList)
                 {
                    
                     testSB.Append(string.Format("{0},",
-                        SerlizeListObject2((System.Collections.IEnumerable)comobj, path, type, name)));
+                        SerializeInnerList((System.Collections.IEnumerable)comobj, path, type, name)));
                 }
             }
 
@@ -1900,7 +1900,7 @@ namespace ZENRERIX
             return 100;
         }
 
-        private string TypeBuildZero(object obj, int type = 0)
+        private string TypeBuildText(object obj, int type = 0)
         {
             string typeValue = (string)obj;
 
@@ -1916,7 +1916,7 @@ namespace ZENRERIX
             return output;
         }
 
-        private string TypeBuildOne(object obj, int type)
+        private string TypeBuildValue(object obj, int type)
         {
             string output =
             string.Format("\"type\":#{0}#,", type) +
@@ -1931,7 +1931,7 @@ namespace ZENRERIX
             return output;
         }
 
-        private string TypeBuildTwo(object obj, int type = 2)
+        private string TypeBuildVector2(object obj, int type = 2)
         {
             UnityEngine.Vector2 inStr = (UnityEngine.Vector2)obj;
 
@@ -1946,7 +1946,7 @@ namespace ZENRERIX
             return output;
         }
 
-        private string TypeBuildThree(object obj, int type = 3)
+        private string TypeBuildVector3(object obj, int type = 3)
         {
             UnityEngine.Vector3 inStr = (UnityEngine.Vector3)obj;
 

@@ -235,7 +235,7 @@ namespace ZENRERIX
 
                 this.runner = CoroutineRunner.instance;
 
-                this.uCoroutine = this.runner.StartCoroutine(Starter());
+                this.uCoroutine = this.runner.StartCoroutine(GetJsonFileToLoad());
 
                 return null;
             }
@@ -480,7 +480,7 @@ namespace ZENRERIX
 
         }
 
-        public IEnumerator Starter()
+        public IEnumerator GetJsonFileToLoad()
         {
             Flow flow = Flow.New(this.reference);
             string path2 = flow.GetValue<string>(path);
@@ -515,7 +515,7 @@ namespace ZENRERIX
             {
                 if (www.downloadHandler.text != "false")
                 {
-                    Processjson(www.downloadHandler.text);
+                    ProcessJsonToLoad(www.downloadHandler.text);
                 }
                 else
                 {
@@ -529,7 +529,7 @@ namespace ZENRERIX
             www.Dispose();
 
         }
-        private void Processjson(string txt)
+        private void ProcessJsonToLoad(string txt)
         {
 
 
@@ -870,7 +870,7 @@ namespace ZENRERIX
                 if (www.downloadHandler.text != "false")
                 {
 
-                    Processjson2(www.downloadHandler.text);
+                    ProcessJsonToSave(www.downloadHandler.text);
                 }
                 else
                 {
@@ -885,7 +885,7 @@ namespace ZENRERIX
 
         }
 
-        private void Processjson2(string txt)
+        private void ProcessJsonToSave(string txt)
         {
             Flow flow = Flow.New(this.reference);
             nodeStringBuild = new StringBuilder();
@@ -1026,7 +1026,7 @@ namespace ZENRERIX
                 if (value is Array || value is IList || value is AotList || value is ArrayList)
                 {
                     IList arrayValues = (IList)value;
-                    dataBuild = SerlizeListObject(value as IEnumerable, arrayValues.Count, path2, 8, nameString,
+                    dataBuild = SerializeListObject(value as IEnumerable, arrayValues.Count, path2, 8, nameString,
                                                   nodeName2);
 
 
@@ -1463,7 +1463,7 @@ namespace ZENRERIX
                 if (value is Array || value is IList || value is AotList || value is ArrayList)
                 {
                     IList arrayValues = (IList)value;
-                    dataBuild = SerlizeListObject(value as IEnumerable, arrayValues.Count, path2,
+                    dataBuild = SerializeListObject(value as IEnumerable, arrayValues.Count, path2,
                                                   8, nameString, nodeName2);
 
 
@@ -1687,7 +1687,7 @@ namespace ZENRERIX
         }
 
 
-        private string SerlizeListObject(IEnumerable obj, int count, string path, int type,
+        private string SerializeListObject(IEnumerable obj, int count, string path, int type,
                                          string name, string nodeNames)
         {
             string fbuild = string.Empty;
@@ -1718,7 +1718,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",/", (TypeBuildZero(i, 0))));
+                    str1.Append(string.Format("{0}" + ",/", (TypeBuildText(i, 0))));
 
 
 
@@ -1727,7 +1727,7 @@ namespace ZENRERIX
                 {
 
 
-                    str1.Append(string.Format("{0}" + ",/", (TypeBuildOne(i, 1))));
+                    str1.Append(string.Format("{0}" + ",/", (TypeBuildValue(i, 1))));
 
 
 
@@ -1737,7 +1737,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",/", (TypeBuildOne(i, 4))));
+                    str1.Append(string.Format("{0}" + ",/", (TypeBuildValue(i, 4))));
 
 
 
@@ -1747,7 +1747,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",/", (TypeBuildOne(i, 5))));
+                    str1.Append(string.Format("{0}" + ",/", (TypeBuildValue(i, 5))));
 
 
 
@@ -1757,7 +1757,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",/", (TypeBuildOne(i, 6))));
+                    str1.Append(string.Format("{0}" + ",/", (TypeBuildValue(i, 6))));
 
 
 
@@ -1767,7 +1767,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",/", (TypeBuildTwo(i, 2))));
+                    str1.Append(string.Format("{0}" + ",/", (TypeBuildVector2(i, 2))));
 
 
 
@@ -1780,19 +1780,19 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",/", (TypeBuildThree(i, 3))));
+                    str1.Append(string.Format("{0}" + ",/", (TypeBuildVector3(i, 3))));
 
 
                 }
                 if (i is Array || i is IList)
                 {
-                    str1.Append(string.Format("{0}" + ",/", (SerlizeListObject2(i as IEnumerable, path, type, name))));
+                    str1.Append(string.Format("{0}" + ",/", (SerializeInnerList(i as IEnumerable, path, type, name))));
                 }
 
                 if (i is GameObject)
                 {
                     GameObject obj2 = (GameObject)i;
-                    str1.Append(string.Format("{0}" + ",/", (TypeBuildZero(obj2.name, 10))));
+                    str1.Append(string.Format("{0}" + ",/", (TypeBuildText(obj2.name, 10))));
 
                 }
             }
@@ -1832,7 +1832,7 @@ namespace ZENRERIX
 
 
         }
-        private string SerlizeListObject2(IEnumerable obj, string path, int type,
+        private string SerializeInnerList(IEnumerable obj, string path, int type,
                                           string name)
         {
             string jsonString = string.Empty;
@@ -1859,7 +1859,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",", (TypeBuildZero(i, 0))));
+                    str1.Append(string.Format("{0}" + ",", (TypeBuildText(i, 0))));
 
 
 
@@ -1868,7 +1868,7 @@ namespace ZENRERIX
                 {
 
 
-                    str1.Append(string.Format("{0}" + ",", (TypeBuildOne(i, 1))));
+                    str1.Append(string.Format("{0}" + ",", (TypeBuildValue(i, 1))));
 
 
 
@@ -1878,7 +1878,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",", (TypeBuildOne(i, 4))));
+                    str1.Append(string.Format("{0}" + ",", (TypeBuildValue(i, 4))));
 
 
 
@@ -1888,7 +1888,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",", (TypeBuildOne(i, 5))));
+                    str1.Append(string.Format("{0}" + ",", (TypeBuildValue(i, 5))));
 
 
 
@@ -1898,7 +1898,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",", (TypeBuildOne(i, 6))));
+                    str1.Append(string.Format("{0}" + ",", (TypeBuildValue(i, 6))));
 
 
 
@@ -1909,7 +1909,7 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",", (TypeBuildTwo(i, 2))));
+                    str1.Append(string.Format("{0}" + ",", (TypeBuildVector2(i, 2))));
 
 
 
@@ -1922,13 +1922,13 @@ namespace ZENRERIX
 
 
 
-                    str1.Append(string.Format("{0}" + ",", (TypeBuildThree(i, 3))));
+                    str1.Append(string.Format("{0}" + ",", (TypeBuildVector3(i, 3))));
 
 
                 }
                 if (i is Array || i is IList)
                 {
-                    str1.Append(string.Format("{0}" + ",", (SerlizeListObject2(i as IEnumerable, path, type, name))));
+                    str1.Append(string.Format("{0}" + ",", (SerializeInnerList(i as IEnumerable, path, type, name))));
 
                 }
             }
@@ -1954,7 +1954,7 @@ namespace ZENRERIX
             return 100;
         }
         
-        string TypeBuildZero(object obj, int type = 0)
+        string TypeBuildText(object obj, int type = 0)
         {
             string theVal = (string)obj;
 
@@ -1967,7 +1967,7 @@ namespace ZENRERIX
             return bodyload;
 
         }
-        string TypeBuildOne(object obj, int type)
+        string TypeBuildValue(object obj, int type)
         {
 
 
@@ -1981,7 +1981,7 @@ namespace ZENRERIX
             return bodyload;
 
         }
-        string TypeBuildTwo(object obj, int type = 2)
+        string TypeBuildVector2(object obj, int type = 2)
         {
             Vector2 vector = (Vector2)obj;
 
@@ -1994,7 +1994,7 @@ namespace ZENRERIX
             return bodyload;
 
         }
-        string TypeBuildThree(object obj, int type = 3)
+        string TypeBuildVector3(object obj, int type = 3)
         {
             Vector3 vector = (Vector3)obj;
 
