@@ -64,33 +64,31 @@ namespace ZENRERIX
 
         private void RenameCtrl(Flow flow)
         {
-            string t_path = thePath;
-            string f_name = "fileRename";
-            FileInfo fi = new FileInfo(t_path);
-            string t__path = fi.DirectoryName + "\\" + f_name;
+            string fileName = "fileRename";
+            FileInfo fi = new FileInfo(thePath);
+            string renamePath = fi.DirectoryName + "\\" + fileName;
 
 
-            if (Path.GetExtension(t__path).ToLower() != ".json")
+            if (Path.GetExtension(renamePath).ToLower() != ".json")
             {
-                t__path += ".json";
+                renamePath += ".json";
             }
 
 
-            if (File.Exists(t_path))
+            if (File.Exists(thePath))
             {
-                File.Move(t_path, t__path);
+                File.Move(thePath, renamePath);
             }
 
         }
 
         private void DelFile(Flow flow)
         {
-            string t_path = thePath;
            
 
-            if (File.Exists(t_path))
+            if (File.Exists(thePath))
             {
-                File.Delete(t_path);
+                File.Delete(thePath);
             }
 
         }
@@ -285,9 +283,9 @@ namespace ZENRERIX
 
                     for (int i = 1; i < splitString.Length; i += 2)
                     {
-                        string serachString = theNodeName + "_" + theObj.ToString();
+                        string searchString = theNodeName + "_" + theObj.ToString();
 
-                        if (splitString[i] == serachString)
+                        if (splitString[i] == searchString)
                         {
                             if (int.Parse(splitString[i + 2]) == 0)
                             {
@@ -511,9 +509,9 @@ namespace ZENRERIX
 
                     for (int i = 1; i < splitString.Length; i += 2)
                     {
-                        string serachString = theNodeName + "_" + theObj.ToString();
+                        string searchString = theNodeName + "_" + theObj.ToString();
 
-                        if (splitString[i] == serachString)
+                        if (splitString[i] == searchString)
                         {
                             if (int.Parse(splitString[i + 2]) == 0)
                             {
@@ -683,12 +681,12 @@ namespace ZENRERIX
 
         private object ProcessJsonToLoad(string txt)
         {
-            string cloudDevID = Application.cloudProjectId;
+            string cloudProjectId = Application.cloudProjectId;
             string jsonString = string.Empty;
 
             if (isCloudActive)
             {
-                theNodeName = userid + "." + cloudDevID;
+                theNodeName = userid + "." + cloudProjectId;
                 jsonString = txt;
             }
 
@@ -766,9 +764,9 @@ namespace ZENRERIX
 
                     for (int i = 1; i < splitString.Length; i += 2)
                     {
-                        string serachString = theNodeName + "_" + theObj.ToString();
+                        string searchString = theNodeName + "_" + theObj.ToString();
 
-                        if (splitString[i] == serachString)
+                        if (splitString[i] == searchString)
                         {
                             if (int.Parse(splitString[i + 2]) == 0)
                             {
@@ -975,7 +973,7 @@ namespace ZENRERIX
         private void ProcessJsonToSave(string txt, MonoBehaviour owner)
         {
             nodeStringBuild = new StringBuilder();
-            string cloudDevID = Application.cloudProjectId;
+            string cloudProjectId = Application.cloudProjectId;
 
             if (!string.IsNullOrEmpty(theNodeName) && !isCloudActive)
             {
@@ -1026,7 +1024,7 @@ namespace ZENRERIX
             if (isCloudActive)
             {
                 fileText = txt;
-                theNodeName = userid + "." + cloudDevID;
+                theNodeName = userid + "." + cloudProjectId;
             }
 
             if (File.Exists(thePath) && !isCloudActive)
@@ -1122,7 +1120,7 @@ namespace ZENRERIX
 
                     string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
                     string replacement2 = string.Empty;
-                    string test = fileText;
+                    string textBefore = fileText;
 
 
 
@@ -1144,7 +1142,7 @@ namespace ZENRERIX
                     }
 
 
-                    if (!test.Contains(anOutString))
+                    if (!textBefore.Contains(anOutString))
                     {
 
                         owner.StartCoroutine(PostDataWrite(fileText));
@@ -1246,12 +1244,12 @@ namespace ZENRERIX
         IEnumerator PostDataWrite(string action)
         {
             string gameID = Application.cloudProjectId;
-            byte[] pID = Encoding.UTF8.GetBytes(action);
+            byte[] actionData = Encoding.UTF8.GetBytes(action);
             string url = cloudUrl + "usersWrite.php";
 
             List<IMultipartFormSection> formData = new List<IMultipartFormSection>
         {
-            new MultipartFormFileSection("action", pID, "test.txt", "text/plain"),
+            new MultipartFormFileSection("action", actionData, "test.txt", "text/plain"),
             new MultipartFormDataSection("devid", devid),
             new MultipartFormDataSection("gameid", gameID),
             new MultipartFormDataSection("userid", userid)
@@ -1304,12 +1302,12 @@ namespace ZENRERIX
         IEnumerator PostDataAppend(string action)
         {
             string gameID = Application.cloudProjectId;
-            byte[] pID = Encoding.UTF8.GetBytes(action);
+            byte[] actionData = Encoding.UTF8.GetBytes(action);
             string url = cloudUrl + "usersAppend.php";
 
             List<IMultipartFormSection> formData = new List<IMultipartFormSection>
         {
-            new MultipartFormFileSection("action", pID, "test.txt", "text/plain"),
+            new MultipartFormFileSection("action", actionData, "test.txt", "text/plain"),
             new MultipartFormDataSection("devid", devid),
             new MultipartFormDataSection("gameid", gameID),
             new MultipartFormDataSection("userid", userid)
@@ -1629,7 +1627,7 @@ namespace ZENRERIX
 
         bool LoadEncryption(string jsonString)
         {
-            string remCon = string.Empty;
+            string modifiedJson = string.Empty;
 
             File.WriteAllText(Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + @"BelrerelHackTestBefore.json", jsonString);
 
@@ -1637,7 +1635,7 @@ namespace ZENRERIX
             {
                 string pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
                 string replacement2 = string.Empty;
-                remCon = Regex.Replace(jsonString, pattern2, replacement2, RegexOptions.Singleline);
+                modifiedJson = Regex.Replace(jsonString, pattern2, replacement2, RegexOptions.Singleline);
                 
                 
             }
@@ -1649,7 +1647,7 @@ namespace ZENRERIX
             Regex reg = new Regex("<hashOfContents>(.*?)</hashOfContents>");
             string matchValue = reg.Match(jsonString).Groups[1].ToString();
 
-            string text = remCon;
+            string text = modifiedJson;
 
             File.WriteAllText(Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + @"BelrerelHackTest.json", text);
 
@@ -1933,12 +1931,12 @@ namespace ZENRERIX
 
         private string TypeBuildVector2(object obj, int type = 2)
         {
-            UnityEngine.Vector2 inStr = (UnityEngine.Vector2)obj;
+            UnityEngine.Vector2 vector = (UnityEngine.Vector2)obj;
 
             string output =
             string.Format("\"type\":#{0}#,", type) +
             ("\"value\":{\"x\":")
-            + string.Format("#{0}#,\"y\":#{1}#", inStr.x, inStr.y) + "}";
+            + string.Format("#{0}#,\"y\":#{1}#", vector.x, vector.y) + "}";
 
             output +=
                 ("}");
@@ -1948,12 +1946,12 @@ namespace ZENRERIX
 
         private string TypeBuildVector3(object obj, int type = 3)
         {
-            UnityEngine.Vector3 inStr = (UnityEngine.Vector3)obj;
+            UnityEngine.Vector3 vector = (UnityEngine.Vector3)obj;
 
             string output = 
             string.Format("\"type\":#{0}#,", type) +
             ("\"value\":{\"x\":")
-            + string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", inStr.x, inStr.y, inStr.z) + "}";
+            + string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", vector.x, vector.y, vector.z) + "}";
 
             output +=
                 ("}");
@@ -2038,8 +2036,8 @@ namespace ZENRERIX
             {
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
-                string currentStringSize = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
-                string top = currentString + currentStringDataType + currentStringSize + "}</" + name + ">";
+                string currentStringValue = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
+                string top = currentString + currentStringDataType + currentStringValue + "}</" + name + ">";
                 output = top;
                 if (inFile.Length > 0)
                 {
@@ -2056,8 +2054,8 @@ namespace ZENRERIX
             {
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
-                string currentStringSize = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
-                string top = currentString + currentStringDataType + currentStringSize + "}</" + name + ">";
+                string currentStringValue = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
+                string top = currentString + currentStringDataType + currentStringValue + "}</" + name + ">";
                 output = top;
                 if (inFile.Length > 0)
                 {
@@ -2074,8 +2072,8 @@ namespace ZENRERIX
             {
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
-                string currentStringSize = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
-                string top = currentString + currentStringDataType + currentStringSize + "}</" + name + ">";
+                string currentStringValue = string.Format("\"value\":{0}{1}{2}", "{", string.Format("#{0}#", obj.ToString()), "}");
+                string top = currentString + currentStringDataType + currentStringValue + "}</" + name + ">";
                 output = top;
                 if (inFile.Length > 0)
                 {
@@ -2090,14 +2088,14 @@ namespace ZENRERIX
             // Vector 2
             if (type == 2)
             {
-                UnityEngine.Vector2 inStr = (UnityEngine.Vector2)obj;
+                UnityEngine.Vector2 vector = (UnityEngine.Vector2)obj;
 
                 //first
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
 
                 //second
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
-                string currentStringValue = "\"value\":{\"x\":" + string.Format("#{0}#,\"y\":#{1}#", inStr.x, inStr.y) + "}";
+                string currentStringValue = "\"value\":{\"x\":" + string.Format("#{0}#,\"y\":#{1}#", vector.x, vector.y) + "}";
 
                 string top = currentString + currentStringDataType + currentStringValue + "}</" + name + ">";
 
@@ -2116,14 +2114,14 @@ namespace ZENRERIX
             //Vector 3
             if (type == 3)
             {
-                UnityEngine.Vector3 inStr = (UnityEngine.Vector3)obj;
+                UnityEngine.Vector3 vector = (UnityEngine.Vector3)obj;
 
                 //first
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
 
                 //second
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
-                string currentStringValue = "\"value\":{\"x\":" + string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", inStr.x, inStr.y, inStr.z) + "}";
+                string currentStringValue = "\"value\":{\"x\":" + string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", vector.x, vector.y, vector.z) + "}";
 
                 string top = currentString + currentStringDataType + currentStringValue + "}</" + name + ">";
 

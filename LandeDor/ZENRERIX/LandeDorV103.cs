@@ -125,8 +125,8 @@ namespace ZENRERIX
             argumentsOut = new List<ValueOutput>();
             for (int i = 0; i < Math.Min(fieldCount, ArgumentLimit()); i++)
             {
-                var arguments2 = ValueInput<string>("Name" + i, "");
-                theNames.Add(arguments2);
+                var nameInput = ValueInput<string>("Name" + i, "");
+                theNames.Add(nameInput);
                 var argument = ValueInput<object>("Value" + i);
                 arguments.Add(argument);
                 var argOut = ValueOutput<object>("Value" + i);
@@ -1076,7 +1076,7 @@ namespace ZENRERIX
 
 
                     string Pattern2 = "<hashOfContents>(.*?)</hashOfContents>";
-                    string Input2 = jsonString;
+                    string textBefore = jsonString;
 
                    
 
@@ -1096,7 +1096,7 @@ namespace ZENRERIX
 
                         jsonString = Regex.Replace(jsonString, Pattern, replacement3, RegexOptions.Singleline);
                     }
-                    if (!Input2.Contains(dataBuild))
+                    if (!textBefore.Contains(dataBuild))
                     {
                         changed = true;
                     }
@@ -1622,7 +1622,7 @@ namespace ZENRERIX
                                   , jsonString);
             }
 
-            string Pattern3, encontent, hashedJson;
+            string hash, savedHash, hashedJson;
             bool ishacked;
             if (Regex.IsMatch(jsonString, "<hashOfContents>"))
             {
@@ -1638,7 +1638,7 @@ namespace ZENRERIX
             }
             Regex reg2 = new Regex("<hashOfContents>(.*?)</hashOfContents>");
 
-            encontent = reg2.Match(jsonString).Groups[1].ToString();
+            savedHash = reg2.Match(jsonString).Groups[1].ToString();
             hashedJson = modifiedJson;
 
 
@@ -1649,16 +1649,16 @@ namespace ZENRERIX
                                   "/Belrerel/LandeDor/DefaultSave/BelrerelHackTest.json", hashedJson);
             }
             SHA256Managed crypt = new SHA256Managed();
-            Pattern3 = string.Empty;
+            hash = string.Empty;
             byte[] crypto = crypt.ComputeHash(Encoding.UTF8.GetBytes(hashedJson), 0,
                                               Encoding.UTF8.GetByteCount(hashedJson));
             foreach (byte theByte in crypto)
             {
-                Pattern3 += theByte.ToString("x2");
+                hash += theByte.ToString("x2");
             }
 
             ishacked = false;
-            if (encontent == Pattern3)
+            if (savedHash == hash)
             {
                 ishacked = false;
             }
