@@ -198,7 +198,6 @@ namespace ZENRERIX
                 return null;
             }
 
-            string cloudDevID = Application.cloudProjectId;
             string txt = string.Empty;
 
             const string dllLocation = @"/Belrerel/CustomUnits/LandeDor.dll";
@@ -264,14 +263,11 @@ namespace ZENRERIX
 
 
 
-            bool theOutput = false;
-            int ii = 0;
 
 
 
-            foreach (string y in theNames)
+            foreach (string name in theNames)
             {
-                object theObj = y;
 
                 
 
@@ -283,15 +279,13 @@ namespace ZENRERIX
 
                     for (int i = 1; i < splitString.Length; i += 2)
                     {
-                        string searchString = theNodeName + "_" + theObj.ToString();
+                        string searchString = theNodeName + "_" + name.ToString();
 
                         if (splitString[i] == searchString)
                         {
                             if (int.Parse(splitString[i + 2]) == 0)
                             {
-                                string lstr = splitString[i + 4];
-                                lstr = lstr.Replace("\"", "");
-                                return lstr;
+                                return splitString[i + 4].Replace("\"", "");
                             }
                             
                             if (int.Parse(splitString[i + 2]) == 1)
@@ -301,14 +295,12 @@ namespace ZENRERIX
 
                             if (int.Parse(splitString[i + 2]) == 2)
                             {
-                                Vector2 Lvector = new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
-                                return Lvector;
+                                return new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
                             }
 
                             if (int.Parse(splitString[i + 2]) == 3)
                             {
-                                Vector3 Lvector = new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
-                                return Lvector;
+                                return new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
                             }
                             if (int.Parse(splitString[i + 2]) == 4)
                             {
@@ -341,9 +333,7 @@ namespace ZENRERIX
 
                                     if (int.Parse(pType) == 0)
                                     {
-                                        string lstr = pString;
-                                        lstr = lstr.Replace("\"", "");
-                                        alist.Add(lstr);
+                                        alist.Add(pString.Replace("\"", ""));
                                     }
 
                                     if (int.Parse(pType) == 1)
@@ -355,16 +345,14 @@ namespace ZENRERIX
                                     {
 
                                         string pString2 = splitString[i + 10 + (x * 4 + extra)];
-                                        Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
-                                        alist.Add(Lvector);
+                                        alist.Add(new Vector2(float.Parse(pString), float.Parse(pString2)));
                                         extra += 2;
                                     }
                                     if (int.Parse(pType) == 3)
                                     {
                                         string pString2 = splitString[i + 10 + (x * 4 + extra)]; 
                                         string pString3 = splitString[i + 12 + (x * 4 + extra)];
-                                        Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
-                                        alist.Add(Lvector);
+                                        alist.Add(new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3)));
                                         extra += 4;
                                     }
                                     if (int.Parse(pType) == 4)
@@ -382,8 +370,7 @@ namespace ZENRERIX
                                     if (int.Parse(pType) == 10)
                                     {
                                         
-                                        string lstr = pString;
-                                        lstr = lstr.Replace("\"", "");
+                                        string lstr = pString.Replace("\"", "");
                                         
 
                                         if (Resources.Load(lstr, typeof(GameObject)))
@@ -404,9 +391,8 @@ namespace ZENRERIX
 
                     }
                 }
-                ii++;
             }
-            return theOutput;
+            return false;
         }
 
 
@@ -419,7 +405,6 @@ namespace ZENRERIX
                 yield break;
             }
 
-            string cloudDevID = Application.cloudProjectId;
             string txt = string.Empty;
 
             if (isCloudActive)
@@ -492,13 +477,10 @@ namespace ZENRERIX
 
 
 
-            bool theOutput = false;
-            int ii = 0;
 
 
-            foreach (string y in theNames)
+            foreach (string name in theNames)
             {
-                object theObj = y;
 
 
                 // File exists so process
@@ -509,15 +491,13 @@ namespace ZENRERIX
 
                     for (int i = 1; i < splitString.Length; i += 2)
                     {
-                        string searchString = theNodeName + "_" + theObj.ToString();
+                        string searchString = theNodeName + "_" + name.ToString();
 
                         if (splitString[i] == searchString)
                         {
                             if (int.Parse(splitString[i + 2]) == 0)
                             {
-                                string lstr = splitString[i + 4];
-                                lstr = lstr.Replace("\"", "");
-                                yield return lstr;
+                                yield return splitString[i + 4].Replace("\"", "");
                             }
 
                             if (int.Parse(splitString[i + 2]) == 1)
@@ -527,14 +507,12 @@ namespace ZENRERIX
 
                             if (int.Parse(splitString[i + 2]) == 2)
                             {
-                                Vector2 Lvector = new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
-                                yield return Lvector;
+                                yield return new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
                             }
 
                             if (int.Parse(splitString[i + 2]) == 3)
                             {
-                                Vector3 Lvector = new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
-                                yield return Lvector;
+                                yield return new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
                             }
                             if (int.Parse(splitString[i + 2]) == 4)
                             {
@@ -567,9 +545,7 @@ namespace ZENRERIX
 
                                     if (int.Parse(pType) == 0)
                                     {
-                                        string lstr = pString;
-                                        lstr = lstr.Replace("\"", "");
-                                        alist.Add(lstr);
+                                        alist.Add(pString.Replace("\"", ""));
                                     }
 
                                     if (int.Parse(pType) == 1)
@@ -581,16 +557,14 @@ namespace ZENRERIX
                                     {
 
                                         string pString2 = splitString[i + 10 + (x * 4 + extra)];
-                                        Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
-                                        alist.Add(Lvector);
+                                        alist.Add(new Vector2(float.Parse(pString), float.Parse(pString2)));
                                         extra += 2;
                                     }
                                     if (int.Parse(pType) == 3)
                                     {
                                         string pString2 = splitString[i + 10 + (x * 4 + extra)];
                                         string pString3 = splitString[i + 12 + (x * 4 + extra)];
-                                        Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
-                                        alist.Add(Lvector);
+                                        alist.Add(new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3)));
                                         extra += 4;
                                     }
                                     if (int.Parse(pType) == 4)
@@ -608,8 +582,7 @@ namespace ZENRERIX
                                     if (int.Parse(pType) == 10)
                                     {
 
-                                        string lstr = pString;
-                                        lstr = lstr.Replace("\"", "");
+                                        string lstr = pString.Replace("\"", "");
 
 
                                         if (Resources.Load(lstr, typeof(GameObject)))
@@ -631,10 +604,9 @@ namespace ZENRERIX
 
                     }
                 }
-                ii++;
             }
 
-            yield return theOutput;
+            yield return false;
         }
 
 
@@ -643,7 +615,6 @@ namespace ZENRERIX
         {
             
             string gameID = Application.cloudProjectId;
-            byte[] pID = Encoding.UTF8.GetBytes(devid);
             string url = cloudUrl + "users.php";
 
             List<IMultipartFormSection> formData = new List<IMultipartFormSection>
@@ -747,11 +718,9 @@ namespace ZENRERIX
             }
 
 
-            int ii = 0;
 
-            foreach (object y in theNames)
+            foreach (object name in theNames)
             {
-                object theObj = y;
 
 
                 // File exists so process
@@ -764,15 +733,13 @@ namespace ZENRERIX
 
                     for (int i = 1; i < splitString.Length; i += 2)
                     {
-                        string searchString = theNodeName + "_" + theObj.ToString();
+                        string searchString = theNodeName + "_" + name.ToString();
 
                         if (splitString[i] == searchString)
                         {
                             if (int.Parse(splitString[i + 2]) == 0)
                             {
-                                string lstr = splitString[i + 4];
-                                lstr = lstr.Replace("\"", "");
-                                return lstr;
+                                return splitString[i + 4].Replace("\"", "");
                             }
 
                             if (int.Parse(splitString[i + 2]) == 1)
@@ -782,14 +749,12 @@ namespace ZENRERIX
 
                             if (int.Parse(splitString[i + 2]) == 2)
                             {
-                                Vector2 Lvector = new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
-                                return Lvector;
+                                return new Vector2(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]));
                             }
 
                             if (int.Parse(splitString[i + 2]) == 3)
                             {
-                                Vector3 Lvector = new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
-                                return Lvector;
+                                return new Vector3(float.Parse(splitString[i + 4]), float.Parse(splitString[i + 6]), float.Parse(splitString[i + 8]));
                             }
                             if (int.Parse(splitString[i + 2]) == 4)
                             {
@@ -821,9 +786,7 @@ namespace ZENRERIX
 
                                     if (int.Parse(pType) == 0)
                                     {
-                                        string lstr = pString;
-                                        lstr = lstr.Replace("\"", "");
-                                        alist.Add(lstr);
+                                        alist.Add(pString.Replace("\"", ""));
                                     }
 
                                     if (int.Parse(pType) == 1)
@@ -835,17 +798,14 @@ namespace ZENRERIX
                                     {
 
                                         string pString2 = splitString[i + 10 + (x * 4 + extra)];
-                                        Vector2 Lvector = new Vector2(float.Parse(pString), float.Parse(pString2));
-                                       
-                                        alist.Add(Lvector);
+                                        alist.Add(new Vector2(float.Parse(pString), float.Parse(pString2)));
                                         extra += 2;
                                     }
                                     if (int.Parse(pType) == 3)
                                     {
                                         string pString2 = splitString[i + 10 + (x * 4 + extra)];
                                         string pString3 = splitString[i + 12 + (x * 4 + extra)];
-                                        Vector3 Lvector = new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3));
-                                        alist.Add(Lvector);
+                                        alist.Add(new Vector3(float.Parse(pString), float.Parse(pString2), float.Parse(pString3)));
                                         extra += 4;
                                     }
                                     if (int.Parse(pType) == 4)
@@ -863,8 +823,7 @@ namespace ZENRERIX
                                     if (int.Parse(pType) == 10)
                                     {
 
-                                        string lstr = pString;
-                                        lstr = lstr.Replace("\"", "");
+                                        string lstr = pString.Replace("\"", "");
 
 
                                         if (Resources.Load(lstr, typeof(GameObject)))
@@ -885,7 +844,6 @@ namespace ZENRERIX
 
                     }
                 }
-                ii++;
             }
 
             return null;
@@ -903,14 +861,11 @@ namespace ZENRERIX
             }
             if (type == 2)
             {
-                Vector2 Lvector = new Vector2(float.Parse(str[i + 8 + (x * 2)]), float.Parse(str[i + 10 + (x * 2)]));
-
-                return Lvector;
+                return new Vector2(float.Parse(str[i + 8 + (x * 2)]), float.Parse(str[i + 10 + (x * 2)]));
             }
             if (type == 3)
             {
-                Vector3 Lvector = new Vector3(float.Parse(str[i + 8 + (x * 2)]), float.Parse(str[i + 10 + (x * 2)]), float.Parse(str[i + 12 + (x * 2)]));
-                return Lvector;
+                return new Vector3(float.Parse(str[i + 8 + (x * 2)]), float.Parse(str[i + 10 + (x * 2)]), float.Parse(str[i + 12 + (x * 2)]));
             }
             if (type == 4)
             {
@@ -1084,8 +1039,7 @@ namespace ZENRERIX
                 }
                 if (lst is System.Array || lst is IList || lst is AotList || lst is ArrayList)
                 {
-                    ICollection ay = (ICollection)lst;
-                    int count = ay.Count;
+                    int count = ((ICollection)lst).Count;
                     anOutString = SerializeListObject((System.Collections.IEnumerable)lst, count, thePath, 8, Sname, theNodeName);
                 }
                 if (lst is UnityEngine.GameObject)
@@ -1357,7 +1311,6 @@ namespace ZENRERIX
                 return;
             }
 
-            string cloudDevID = Application.cloudProjectId;
             string txt = string.Empty;
 
             if (isCloudActive)
@@ -1473,8 +1426,7 @@ namespace ZENRERIX
                     }
                     if (lst is System.Array || lst is IList || lst is AotList || lst is ArrayList)
                     {
-                        ICollection ay = (ICollection)lst;
-                        int count = ay.Count;
+                        int count = ((ICollection)lst).Count;
                         anOutString = SerializeListObject((System.Collections.IEnumerable)lst, count, thePath, 8, Sname, theNodeName);
                     }
                     if (lst is UnityEngine.GameObject)
@@ -1647,16 +1599,15 @@ namespace ZENRERIX
             Regex reg = new Regex("<hashOfContents>(.*?)</hashOfContents>");
             string matchValue = reg.Match(jsonString).Groups[1].ToString();
 
-            string text = modifiedJson;
 
-            File.WriteAllText(Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + @"BelrerelHackTest.json", text);
+            File.WriteAllText(Application.dataPath + @"/Belrerel/LandeDor/DefaultSave/" + @"BelrerelHackTest.json", modifiedJson);
 
             SHA256Managed crypt = new SHA256Managed();
             string hash = String.Empty;
 
 
-            foreach (byte theByte in crypt.ComputeHash(Encoding.UTF8.GetBytes(text), 0,
-                Encoding.UTF8.GetByteCount(text)))
+            foreach (byte theByte in crypt.ComputeHash(Encoding.UTF8.GetBytes(modifiedJson), 0,
+                Encoding.UTF8.GetByteCount(modifiedJson)))
             {
 
                 hash += theByte.ToString("x2");
@@ -1808,16 +1759,6 @@ namespace ZENRERIX
 
         private string SerializeInnerList(System.Collections.IEnumerable obj, string path, int type, string name)
         {
-            string inFile = string.Empty;
-
-
-            if (File.Exists(path))
-            {
-                inFile = File.ReadAllText(path);
-            }
-
-            string currentString = "{" + string.Format("\"name\":#{0}#\",", name);
-
             StringBuilder testSB = new StringBuilder();
             testSB.Append("[");
 
@@ -1871,9 +1812,7 @@ namespace ZENRERIX
 
 
 
-            string returnThis = testSB.ToString();
-
-            return returnThis;
+            return testSB.ToString();
 
         }
 
@@ -1902,62 +1841,28 @@ namespace ZENRERIX
         {
             string typeValue = (string)obj;
 
-            string output =
-            string.Format("\"type\":#{0}#,"
-            , type) +
-            ("\"value\":" +
-            string.Format("#\"{0}\"#", typeValue) + "}");
-
-            output +=
-                ("}");
-
-            return output;
+            return string.Format("\"type\":#{0}#,", type) + "\"value\":" + string.Format("#\"{0}\"#", typeValue) + "}" + "}";
         }
 
         private string TypeBuildValue(object obj, int type)
         {
-            string output =
-            string.Format("\"type\":#{0}#,", type) +
-           ("\"value\":{"
-           + string.Format("#{0}#", obj.ToString()) + "}");
-
-            output +=
-                ("}");
-
-
-
-            return output;
+            return string.Format("\"type\":#{0}#,", type) + "\"value\":{" + string.Format("#{0}#", obj.ToString()) + "}" + "}";
         }
 
         private string TypeBuildVector2(object obj, int type = 2)
         {
             UnityEngine.Vector2 vector = (UnityEngine.Vector2)obj;
 
-            string output =
-            string.Format("\"type\":#{0}#,", type) +
-            ("\"value\":{\"x\":")
-            + string.Format("#{0}#,\"y\":#{1}#", vector.x, vector.y) + "}";
-
-            output +=
-                ("}");
-
-            return output;
+            return string.Format("\"type\":#{0}#,", type) + "\"value\":{\"x\":" +
+                   string.Format("#{0}#,\"y\":#{1}#", vector.x, vector.y) + "}" + "}";
         }
 
         private string TypeBuildVector3(object obj, int type = 3)
         {
             UnityEngine.Vector3 vector = (UnityEngine.Vector3)obj;
 
-            string output = 
-            string.Format("\"type\":#{0}#,", type) +
-            ("\"value\":{\"x\":")
-            + string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", vector.x, vector.y, vector.z) + "}";
-
-            output +=
-                ("}");
-
-
-            return output;
+            return string.Format("\"type\":#{0}#,", type) + "\"value\":{\"x\":" +
+                   string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", vector.x, vector.y, vector.z) + "}" + "}";
         }
 
         public static string GetLandeDorVersion()
@@ -1993,7 +1898,7 @@ namespace ZENRERIX
                 //first
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
-                string currentStringValueB = "\"value\":" + string.Format ("#\"{0}\"#", ((UnityEngine.Object)go).name) + "}";
+                string currentStringValueB = "\"value\":" + string.Format ("#\"{0}\"#", go.name) + "}";
 
                 string top = currentString + currentStringDataType + currentStringValueB + "}</" + name + ">";
 

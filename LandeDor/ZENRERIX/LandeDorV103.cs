@@ -217,7 +217,6 @@ namespace ZENRERIX
 
 
 
-            string unityid = Application.cloudProjectId;
 
             string jsonString = string.Empty;
 
@@ -322,9 +321,7 @@ namespace ZENRERIX
                             {
                                 if (int.Parse(spitsJson[i + 2]) == 0)
                                 {
-                                    string spitsJson2 = spitsJson[i + 4];
-                                    spitsJson2 = spitsJson2.Replace("\"", "");
-                                    flow.SetValue(this.argumentsOut[count], spitsJson2);
+                                    flow.SetValue(this.argumentsOut[count], spitsJson[i + 4].Replace("\"", ""));
                                 }
                                 if (int.Parse(spitsJson[i + 2]) == 1)
                                 {
@@ -332,16 +329,14 @@ namespace ZENRERIX
                                 }
                                 if (int.Parse(spitsJson[i + 2]) == 2)
                                 {
-                                    Vector2 value2 = new Vector2(float.Parse(spitsJson[i + 4]),
-                                                                 float.Parse(spitsJson[i + 6]));
-                                    flow.SetValue(this.argumentsOut[count], value2);
+                                    flow.SetValue(this.argumentsOut[count], new Vector2(float.Parse(spitsJson[i + 4]),
+                                                                                        float.Parse(spitsJson[i + 6])));
                                 }
                                 if (int.Parse(spitsJson[i + 2]) == 3)
                                 {
-                                    Vector3 value2 = new Vector3(float.Parse(spitsJson[i + 4]),
-                                                                 float.Parse(spitsJson[i + 6]),
-                                                                 float.Parse(spitsJson[i + 8]));
-                                    flow.SetValue(this.argumentsOut[count], value2);
+                                    flow.SetValue(this.argumentsOut[count], new Vector3(float.Parse(spitsJson[i + 4]),
+                                                                                        float.Parse(spitsJson[i + 6]),
+                                                                                        float.Parse(spitsJson[i + 8])));
                                 }
                                 if (int.Parse(spitsJson[i + 2]) == 4)
                                 {
@@ -388,9 +383,8 @@ namespace ZENRERIX
 
 
                                             string valueHolder2 = spitsJson[i + 10 + (x * 4 + extra)];
-                                            Vector2 valueholders = new Vector2(float.Parse(valueHolder),
-                                                                               float.Parse(valueHolder2));
-                                            theValues.Add(valueholders);
+                                            theValues.Add(new Vector2(float.Parse(valueHolder),
+                                                                      float.Parse(valueHolder2)));
                                             extra += 2;
                                         }
                                         if (int.Parse(lType) == 3)
@@ -400,10 +394,9 @@ namespace ZENRERIX
                                             string valueHolder2 = spitsJson[i + 10 + (x * 4 + extra)];
 
                                             string valueHolder3 = spitsJson[i + 12 + (x * 4 + extra)];
-                                            Vector3 valueholders = new Vector3(float.Parse(valueHolder),
-                                                                               float.Parse(valueHolder2),
-                                                                               float.Parse(valueHolder3));
-                                            theValues.Add(valueholders);
+                                            theValues.Add(new Vector3(float.Parse(valueHolder),
+                                                                      float.Parse(valueHolder2),
+                                                                      float.Parse(valueHolder3)));
                                             extra += 4;
                                         }
                                         if (int.Parse(lType) == 4)
@@ -453,7 +446,7 @@ namespace ZENRERIX
                             }
                             else
                             {
-                                flow.SetValue(this.argumentsOut[count], (object)false);
+                                flow.SetValue(this.argumentsOut[count], false);
                             }
 
 
@@ -492,7 +485,6 @@ namespace ZENRERIX
             string userID2 = flow.GetValue<string>(userID);
             string unityid = Application.cloudProjectId;
 
-            byte[] result = System.Text.Encoding.UTF8.GetBytes(devID2);
             string url = cloudUrl + "users.php";
 
 
@@ -636,9 +628,7 @@ namespace ZENRERIX
                         {
                             if (int.Parse(spitsJson[i + 2]) == 0)
                             {
-                                string spitsJson2 = spitsJson[i + 4];
-                                spitsJson2 = spitsJson2.Replace("\"", "");
-                                flow.SetValue(this.argumentsOut[count], spitsJson2);
+                                flow.SetValue(this.argumentsOut[count], spitsJson[i + 4].Replace("\"", ""));
                             }
                             if (int.Parse(spitsJson[i + 2]) == 1)
                             {
@@ -646,16 +636,14 @@ namespace ZENRERIX
                             }
                             if (int.Parse(spitsJson[i + 2]) == 2)
                             {
-                                Vector2 value2 = new Vector2(float.Parse(spitsJson[i + 4]),
-                                                             float.Parse(spitsJson[i + 6]));
-                                flow.SetValue(this.argumentsOut[count], value2);
+                                flow.SetValue(this.argumentsOut[count], new Vector2(float.Parse(spitsJson[i + 4]),
+                                                                                    float.Parse(spitsJson[i + 6])));
                             }
                             if (int.Parse(spitsJson[i + 2]) == 3)
                             {
-                                Vector3 value2 = new Vector3(float.Parse(spitsJson[i + 4]),
-                                                             float.Parse(spitsJson[i + 6]),
-                                                             float.Parse(spitsJson[i + 8]));
-                                flow.SetValue(this.argumentsOut[count], value2);
+                                flow.SetValue(this.argumentsOut[count], new Vector3(float.Parse(spitsJson[i + 4]),
+                                                                                    float.Parse(spitsJson[i + 6]),
+                                                                                    float.Parse(spitsJson[i + 8])));
                             }
                             if (int.Parse(spitsJson[i + 2]) == 4)
                             {
@@ -702,9 +690,8 @@ namespace ZENRERIX
 
 
                                         string valueHolder2 = spitsJson[i + 10 + (x * 4 + extra)];
-                                        Vector2 valueholders = new Vector2(float.Parse(valueHolder),
-                                                                           float.Parse(valueHolder2));
-                                        theValues.Add(valueholders);
+                                        theValues.Add(new Vector2(float.Parse(valueHolder),
+                                                                  float.Parse(valueHolder2)));
                                         extra += 2;
                                     }
                                     if (int.Parse(lType) == 3)
@@ -714,10 +701,9 @@ namespace ZENRERIX
                                         string valueHolder2 = spitsJson[i + 10 + (x * 4 + extra)];
 
                                         string valueHolder3 = spitsJson[i + 12 + (x * 4 + extra)];
-                                        Vector3 valueholders = new Vector3(float.Parse(valueHolder),
-                                                                           float.Parse(valueHolder2),
-                                                                           float.Parse(valueHolder3));
-                                        theValues.Add(valueholders);
+                                        theValues.Add(new Vector3(float.Parse(valueHolder),
+                                                                  float.Parse(valueHolder2),
+                                                                  float.Parse(valueHolder3)));
                                         extra += 4;
                                     }
                                     if (int.Parse(lType) == 4)
@@ -768,7 +754,7 @@ namespace ZENRERIX
                         }
                         else
                         {
-                            flow.SetValue(this.argumentsOut[count], (object)false);
+                            flow.SetValue(this.argumentsOut[count], false);
                         }
 
 
@@ -1064,7 +1050,6 @@ namespace ZENRERIX
 
                 }
 
-                string str2 = string.Empty;
 
                 if (Regex.IsMatch(jsonString, "<" + nameString + ">"))
                 {
@@ -1328,7 +1313,6 @@ namespace ZENRERIX
 
           
 
-            string unityid = Application.cloudProjectId;
 
             string jsonString = string.Empty;
 
@@ -1501,7 +1485,6 @@ namespace ZENRERIX
 
                 }
 
-                string str2 = string.Empty;
                 if (Regex.IsMatch(jsonString, "<" + nameString + ">"))
                 {
 
@@ -1622,7 +1605,7 @@ namespace ZENRERIX
                                   , jsonString);
             }
 
-            string hash, savedHash, hashedJson;
+            string hash, savedHash;
             bool ishacked;
             if (Regex.IsMatch(jsonString, "<hashOfContents>"))
             {
@@ -1639,25 +1622,23 @@ namespace ZENRERIX
             Regex reg2 = new Regex("<hashOfContents>(.*?)</hashOfContents>");
 
             savedHash = reg2.Match(jsonString).Groups[1].ToString();
-            hashedJson = modifiedJson;
 
 
 
             if (Directory.Exists(Application.dataPath + "/Belrerel/LandeDor/DefaultSave"))
             {
                 File.WriteAllText(Application.dataPath +
-                                  "/Belrerel/LandeDor/DefaultSave/BelrerelHackTest.json", hashedJson);
+                                  "/Belrerel/LandeDor/DefaultSave/BelrerelHackTest.json", modifiedJson);
             }
             SHA256Managed crypt = new SHA256Managed();
             hash = string.Empty;
-            byte[] crypto = crypt.ComputeHash(Encoding.UTF8.GetBytes(hashedJson), 0,
-                                              Encoding.UTF8.GetByteCount(hashedJson));
+            byte[] crypto = crypt.ComputeHash(Encoding.UTF8.GetBytes(modifiedJson), 0,
+                                              Encoding.UTF8.GetByteCount(modifiedJson));
             foreach (byte theByte in crypto)
             {
                 hash += theByte.ToString("x2");
             }
 
-            ishacked = false;
             if (savedHash == hash)
             {
                 ishacked = false;
@@ -1690,7 +1671,6 @@ namespace ZENRERIX
         private string SerializeListObject(IEnumerable obj, int count, string path, int type,
                                          string name, string nodeNames)
         {
-            string fbuild = string.Empty;
             string jsonString = string.Empty;
             if (File.Exists(path))
             {
@@ -1835,14 +1815,6 @@ namespace ZENRERIX
         private string SerializeInnerList(IEnumerable obj, string path, int type,
                                           string name)
         {
-            string jsonString = string.Empty;
-            if (File.Exists(path))
-            {
-                jsonString = File.ReadAllText(path);
-            }
-            string header = "{" + string.Format("\"name\":#{0}#" + "\",", name);
-            string header2 = string.Empty;
-            string body = string.Format("\"count\":#{0}#", 1);
             // For building dynamic string
             StringBuilder str1 = new StringBuilder();
 
@@ -1938,8 +1910,7 @@ namespace ZENRERIX
             // Append some text
             str1.Append("]");
 
-            string fbuilder = str1.ToString();
-            return fbuilder;
+            return str1.ToString();
 
 
 
@@ -1958,13 +1929,8 @@ namespace ZENRERIX
         {
             string theVal = (string)obj;
 
-            string bodyload = "";
-
-            bodyload = string.Format("\"type\":#{0}#" + ",", (type)) +
-                       "\"value\":" + string.Format("#\"{0}\"#", (theVal)) + "}" + "}";
-
-
-            return bodyload;
+            return string.Format("\"type\":#{0}#" + ",", (type)) +
+                   "\"value\":" + string.Format("#\"{0}\"#", (theVal)) + "}" + "}";
 
         }
         string TypeBuildValue(object obj, int type)
@@ -1973,39 +1939,26 @@ namespace ZENRERIX
 
 
 
-            string bodyload = "";
-
-            bodyload = string.Format("\"type\":#{0}#" + ",", (type)) +
-                       "\"value\":" + "{" + string.Format("#{0}#", (obj.ToString())) + "}" + "}";
-
-            return bodyload;
+            return string.Format("\"type\":#{0}#" + ",", (type)) +
+                   "\"value\":" + "{" + string.Format("#{0}#", (obj.ToString())) + "}" + "}";
 
         }
         string TypeBuildVector2(object obj, int type = 2)
         {
             Vector2 vector = (Vector2)obj;
 
-            string bodyload = "";
-
-            bodyload = string.Format("\"type\":#{0}#" + ",", (type)) +
-                       "\"value\":" + "{" + "\"x\":" +
-                       string.Format("#{0}#,\"y\":#{1}#", (vector.x), (vector.y)) + "}" + "}";
-
-            return bodyload;
+            return string.Format("\"type\":#{0}#" + ",", (type)) +
+                   "\"value\":" + "{" + "\"x\":" +
+                   string.Format("#{0}#,\"y\":#{1}#", (vector.x), (vector.y)) + "}" + "}";
 
         }
         string TypeBuildVector3(object obj, int type = 3)
         {
             Vector3 vector = (Vector3)obj;
 
-            string bodyload = "";
-
-
-            bodyload = string.Format("\"type\":#{0}#" + ",", (type)) +
-                       "\"value\":" + "{" + "\"x\":" +
-                       string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", (vector.x), (vector.y), (vector.z)) + "}" + "}";
-
-            return bodyload;
+            return string.Format("\"type\":#{0}#" + ",", (type)) +
+                   "\"value\":" + "{" + "\"x\":" +
+                   string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", (vector.x), (vector.y), (vector.z)) + "}" + "}";
 
         }
         public static string GetLandeDorVersion()
@@ -2026,7 +1979,6 @@ namespace ZENRERIX
             {
                 jsonString = File.ReadAllText(path);
             }
-            bool isnode = isNodeName;
             if (type == 10)
             {
                 GameObject obj2 = (GameObject)obj;
@@ -2095,10 +2047,8 @@ namespace ZENRERIX
                 string header = "<" + name + ">" + "{" + string.Format("\"name\":#{0}#" + "\",", (name));
 
                 string header2 = string.Format("\"type\":#{0}#" + ",", (type));
-                string body = "";
-
-                body = "\"value\":" + "{" + "\"x\":" + string.Format("#{0}#,\"y\":#{1}#", (x.x), (x.y)) + "}" +
-                       "}" + "</" + name + ">";
+                string body = "\"value\":" + "{" + "\"x\":" + string.Format("#{0}#,\"y\":#{1}#", (x.x), (x.y)) + "}" +
+                              "}" + "</" + name + ">";
 
                 arrayCreator = header + header2 + body;
                 if (jsonString.Length > 0)
@@ -2127,11 +2077,9 @@ namespace ZENRERIX
 
                 string header2 = string.Format("\"type\":#{0}#" + ",", (type));
 
-                string body = "";
-
-                body = "\"value\":" + "{" + "\"x\":" +
-                       string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", (x.x), (x.y), (x.z)) + "}" + "}" + "</" + name +
-                       ">";
+                string body = "\"value\":" + "{" + "\"x\":" +
+                              string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", (x.x), (x.y), (x.z)) + "}" + "}" + "</" + name +
+                              ">";
 
                 arrayCreator = header + header2 + body;
                 if (jsonString.Length > 0)
