@@ -94,9 +94,7 @@ namespace ZENRERIX
         }
 
 
-        /// <summary>
-        /// /Save
-        /// </summary>
+        /// Saves the value under the node and the name in the .json file at path.
         public void SaveLandeDor(string nodeName, string names, object obj, string path, MonoBehaviour mb, bool isPersistent = false, bool isEncrypt = false)
         {
             CreateLists();
@@ -237,12 +235,10 @@ namespace ZENRERIX
                     thePath = Path.GetFileName(thePath);
                     thePath = Application.persistentDataPath + @"/" + thePath;
                 }
-                //MAKE SURE
                 if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
                 {
                     thePath = Application.persistentDataPath + @"/" + thePath;
                 }
-                //MAKE SURE
                 if (String.IsNullOrEmpty(thePath) && !isCloudActive)
                 {
                     thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
@@ -453,12 +449,10 @@ namespace ZENRERIX
                     thePath = Path.GetFileName(thePath);
                     thePath = Application.persistentDataPath + @"/" + thePath;
                 }
-                //MAKE SURE
                 if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
                 {
                     thePath = Application.persistentDataPath + @"/" + thePath;
                 }
-                //MAKE SURE
                 if (String.IsNullOrEmpty(thePath) && !isCloudActive)
                 {
                     thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
@@ -699,12 +693,10 @@ namespace ZENRERIX
                     thePath = Path.GetFileName(thePath);
                     thePath = Application.persistentDataPath + @"/" + thePath;
                 }
-                //MAKE SURE
                 if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
                 {
                     thePath = Application.persistentDataPath + @"/" + thePath;
                 }
-                //MAKE SURE
                 if (String.IsNullOrEmpty(thePath) && !isCloudActive)
                 {
                     thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
@@ -962,12 +954,10 @@ namespace ZENRERIX
                     thePath = Path.GetFileName(thePath);
                     thePath = Application.persistentDataPath + @"/" + thePath;
                 }
-                //MAKE SURE
                 if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
                 {
                     thePath = Application.persistentDataPath + @"/" + thePath;
                 }
-                //MAKE SURE
                 if (String.IsNullOrEmpty(thePath) && !isCloudActive)
                 {
                     thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
@@ -1355,12 +1345,10 @@ namespace ZENRERIX
                         thePath = Path.GetFileName(thePath);
                         thePath = Application.persistentDataPath + @"/" + thePath;
                     }
-                    //MAKE SURE
                     if (!Path.IsPathRooted(thePath) && !String.IsNullOrEmpty(thePath) && !isCloudActive)
                     {
                         thePath = Application.persistentDataPath + @"/" + thePath;
                     }
-                    //MAKE SURE
                     if (String.IsNullOrEmpty(thePath) && !isCloudActive)
                     {
                         thePath = Application.persistentDataPath + @"/" + "LandeDor.json";
@@ -1895,7 +1883,6 @@ namespace ZENRERIX
             {
                 GameObject go = (GameObject)obj;
 
-                //first
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
                 string currentStringValueB = "\"value\":" + string.Format ("#\"{0}\"#", go.name) + "}";
@@ -1919,7 +1906,6 @@ namespace ZENRERIX
             {
                 string inStr = (string)obj;
 
-                //first
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
                 string currentStringValueB = "\"value\":" + string.Format("#\"{0}\"#", inStr) + "}";
@@ -1995,10 +1981,8 @@ namespace ZENRERIX
             {
                 UnityEngine.Vector2 vector = (UnityEngine.Vector2)obj;
 
-                //first
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
 
-                //second
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
                 string currentStringValue = "\"value\":{\"x\":" + string.Format("#{0}#,\"y\":#{1}#", vector.x, vector.y) + "}";
 
@@ -2021,10 +2005,8 @@ namespace ZENRERIX
             {
                 UnityEngine.Vector3 vector = (UnityEngine.Vector3)obj;
 
-                //first
                 string currentString = "<" + name + ">{" + string.Format("\"name\":#{0}#\",", name);
 
-                //second
                 string currentStringDataType = string.Format("\"type\":#{0}#,", type);
                 string currentStringValue = "\"value\":{\"x\":" + string.Format("#{0}#,\"y\":#{1}#,\"z\":#{2}#", vector.x, vector.y, vector.z) + "}";
 

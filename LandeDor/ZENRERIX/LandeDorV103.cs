@@ -1679,10 +1679,8 @@ namespace ZENRERIX
             string header = "<" + name + ">" + "{" + string.Format("\"name\":#{0}#" + "\",", name);
             string header2 = string.Format("\"type\":#{0}#" + ",", type);
             string body = string.Format("\"count\":#{0}#", (count));
-            // For building dynamic string
             StringBuilder str1 = new StringBuilder();
 
-            // Append some text
             str1.Append("[");
 
 
@@ -1783,7 +1781,6 @@ namespace ZENRERIX
             }
 
 
-            // Append some text
             str1.Append("]");
             str1.Append("</" + name + ">");
 
@@ -1815,10 +1812,8 @@ namespace ZENRERIX
         private string SerializeInnerList(IEnumerable obj, string path, int type,
                                           string name)
         {
-            // For building dynamic string
             StringBuilder str1 = new StringBuilder();
 
-            // Append some text
             str1.Append("[");
 
 
@@ -1907,7 +1902,6 @@ namespace ZENRERIX
             str1.Remove(str1.Length - 1, 1);
 
 
-            // Append some text
             str1.Append("]");
 
             return str1.ToString();
