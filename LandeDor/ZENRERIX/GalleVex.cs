@@ -1702,7 +1702,7 @@ namespace ZENRERIX
                 if (comobj is System.Array || comobj is IList)
                 {
                     testSB.Append(string.Format("{0},/",
-                        SerializeInnerList((System.Collections.IEnumerable)comobj, path, type, name)));
+                        SerializeInnerList((System.Collections.IEnumerable)comobj, type)));
                 }
                 if (comobj is GameObject)
                 {
@@ -1745,7 +1745,7 @@ namespace ZENRERIX
             }
         }
 
-        private string SerializeInnerList(System.Collections.IEnumerable obj, string path, int type, string name)
+        private string SerializeInnerList(System.Collections.IEnumerable obj, int type)
         {
             StringBuilder testSB = new StringBuilder();
             testSB.Append("[");
@@ -1791,7 +1791,7 @@ namespace ZENRERIX
                 {
                    
                     testSB.Append(string.Format("{0},",
-                        SerializeInnerList((System.Collections.IEnumerable)comobj, path, type, name)));
+                        SerializeInnerList((System.Collections.IEnumerable)comobj, type)));
                 }
             }
 

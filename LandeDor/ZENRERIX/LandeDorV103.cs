@@ -1764,7 +1764,7 @@ namespace ZENRERIX
                 }
                 if (i is Array || i is IList)
                 {
-                    str1.Append(string.Format("{0}" + ",/", (SerializeInnerList(i as IEnumerable, path, type, name))));
+                    str1.Append(string.Format("{0}" + ",/", (SerializeInnerList(i as IEnumerable, type))));
                 }
 
                 if (i is GameObject)
@@ -1809,8 +1809,7 @@ namespace ZENRERIX
 
 
         }
-        private string SerializeInnerList(IEnumerable obj, string path, int type,
-                                          string name)
+        private string SerializeInnerList(IEnumerable obj, int type)
         {
             StringBuilder str1 = new StringBuilder();
 
@@ -1895,7 +1894,7 @@ namespace ZENRERIX
                 }
                 if (i is Array || i is IList)
                 {
-                    str1.Append(string.Format("{0}" + ",", (SerializeInnerList(i as IEnumerable, path, type, name))));
+                    str1.Append(string.Format("{0}" + ",", (SerializeInnerList(i as IEnumerable, type))));
 
                 }
             }
